@@ -1,0 +1,69 @@
+// The start: a console program that plays the engine's part for the game's scripts. It registers the
+// build list and what each scene holds, boots, then reads standard input a line at a time: a key name of
+// Keyboard ("downArrow", "enter", "escape", "space", "f3"...) pressed for one frame, "wait S" (run S
+// seconds), "screen" or "quit". After each line it prints the active scene and the visible texts.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Reflection;
+using UnityEngine;
+
+static class Program
+{
+    static readonly Assembly Juego = Assembly.Load("Lumi");
+
+    static int Main()
+    {
+        EngineHost.Reset();
+        var escenas = new List<string> { "MenuPrincipal" };
+        for (int i = 1; i <= 70; i++) escenas.Add("Nivel" + i);
+        escenas.Add("SeleccionNiveles");
+        escenas.Add("Ajustes");
+        EngineHost.SetBuildList(escenas.ToArray());
+        foreach (string e in escenas) EngineHost.RegisterScene(e, Camara);
+        EngineHost.RegisterScene("MenuPrincipal", () => { Camara(); Objeto("EntradaJoyCon"); Objeto("HazDeLuz"); Objeto("MenuPrincipal"); });
+        EngineHost.RegisterScene("Ajustes", () => { Camara(); Objeto("EntradaJoyCon"); Objeto("AjustesMenu"); });
+
+        EngineHost.Boot(Juego);
+        EngineHost.Frame();
+        Pantalla();
+        string linea;
+        while (!EngineHost.QuitRequested && (linea = Console.ReadLine()) != null)
+        {
+            linea = linea.Trim();
+            if (linea.Length == 0) continue;
+            if (linea == "quit") break;
+            if (linea.StartsWith("wait "))
+            {
+                EngineHost.Run(float.Parse(linea.Substring(5), CultureInfo.InvariantCulture));
+            }
+            else if (linea != "screen" && !EngineHost.PressKey(linea))
+            {
+                Console.WriteLine("unknown key: " + linea);
+            }
+            Pantalla();
+        }
+        return 0;
+    }
+
+    /// <summary>The main orthographic camera that every scene holds.</summary>
+    static void Camara()
+    {
+        var go = new GameObject("Main Camera") { tag = "MainCamera" };
+        go.transform.position = new Vector3(0f, 0f, -10f);
+        go.AddComponent<Camera>().orthographic = true;
+    }
+
+    /// <summary>An object holding the game component of that name (placed by the editor in the real scene).</summary>
+    static void Objeto(string clase)
+    {
+        Type tipo = Juego.GetType(clase);
+        if (tipo != null) new GameObject(clase, tipo);
+    }
+
+    static void Pantalla()
+    {
+        Console.WriteLine("== " + EngineHost.ActiveSceneName + " ==");
+        foreach (string t in EngineHost.VisibleTexts()) Console.WriteLine(t.Replace("\n", " / "));
+    }
+}

@@ -1,0 +1,231 @@
+// Stand-in for the Unity engine: RectTransform (UI layout by anchors, pivot and size) and RectTransformUtility.
+using System;
+
+namespace UnityEngine
+{
+    /// <summary>
+    /// The UI rectangle. Layout as in Unity: a child's rect size = parent rect size * (anchorMax - anchorMin)
+    /// + sizeDelta; its pivot sits, in the parent's local space, at parentRect.min + parentRect.size *
+    /// Lerp(anchorMin, anchorMax, pivot) + anchoredPosition. A root RectTransform holding a screen-space
+    /// Canvas covers the screen (1920x1080 divided by the canvas scale factor) with its pivot at the screen
+    /// centre, so a UI element's world position is its screen position.
+    /// </summary>
+    public sealed class RectTransform : Transform
+    {
+        internal const float ScreenWidth = 1920f;
+        internal const float ScreenHeight = 1080f;
+
+        private Vector2 _anchorMin = new Vector2(0.5f, 0.5f);
+        private Vector2 _anchorMax = new Vector2(0.5f, 0.5f);
+        private Vector2 _pivot = new Vector2(0.5f, 0.5f);
+        private Vector2 _sizeDelta = new Vector2(100f, 100f);
+        private Vector2 _anchoredPosition = new Vector2(0f, 0f);
+
+        public RectTransform()
+        {
+        }
+
+        public Vector2 anchorMin
+        {
+            get { return _anchorMin; }
+            set { _anchorMin = value; }
+        }
+
+        public Vector2 anchorMax
+        {
+            get { return _anchorMax; }
+            set { _anchorMax = value; }
+        }
+
+        public Vector2 pivot
+        {
+            get { return _pivot; }
+            set { _pivot = value; }
+        }
+
+        public Vector2 sizeDelta
+        {
+            get { return _sizeDelta; }
+            set { _sizeDelta = value; }
+        }
+
+        public Vector2 anchoredPosition
+        {
+            get { return _anchoredPosition; }
+            set { _anchoredPosition = value; }
+        }
+
+        public Vector2 offsetMin
+        {
+            get
+            {
+                return new Vector2(_anchoredPosition.x - _sizeDelta.x * _pivot.x,
+                                   _anchoredPosition.y - _sizeDelta.y * _pivot.y);
+            }
+            set
+            {
+                Vector2 current = offsetMin;
+                float dx = value.x - current.x;
+                float dy = value.y - current.y;
+                _sizeDelta = new Vector2(_sizeDelta.x - dx, _sizeDelta.y - dy);
+                _anchoredPosition = new Vector2(_anchoredPosition.x + dx * (1f - _pivot.x),
+                                                _anchoredPosition.y + dy * (1f - _pivot.y));
+            }
+        }
+
+        public Vector2 offsetMax
+        {
+            get
+            {
+                return new Vector2(_anchoredPosition.x + _sizeDelta.x * (1f - _pivot.x),
+                                   _anchoredPosition.y + _sizeDelta.y * (1f - _pivot.y));
+            }
+            set
+            {
+                Vector2 current = offsetMax;
+                float dx = value.x - current.x;
+                float dy = value.y - current.y;
+                _sizeDelta = new Vector2(_sizeDelta.x + dx, _sizeDelta.y + dy);
+                _anchoredPosition = new Vector2(_anchoredPosition.x + dx * _pivot.x,
+                                                _anchoredPosition.y + dy * _pivot.y);
+            }
+        }
+
+        /// <summary>The rectangle in this transform's own local space, the pivot at the origin.</summary>
+        public Rect rect
+        {
+            get
+            {
+                Vector2 size = Size();
+                return new Rect(-_pivot.x * size.x, -_pivot.y * size.y, size.x, size.y);
+            }
+        }
+
+        /// <summary>
+        /// With a RectTransform parent, x and y come from the layout and z is the stored value; the setter
+        /// moves anchoredPosition to match. A root screen-space canvas sits at the screen centre.
+        /// </summary>
+        public override Vector3 localPosition
+        {
+            get
+            {
+                Vector3 stored = base.localPosition;
+                if (ScreenCanvas() != null)
+                    return new Vector3(ScreenWidth * 0.5f, ScreenHeight * 0.5f, 0f);
+                Vector2 reference = AnchorReference();
+                return new Vector3(reference.x + _anchoredPosition.x, reference.y + _anchoredPosition.y, stored.z);
+            }
+            set
+            {
+                base.localPosition = value;
+                if (ScreenCanvas() != null) return;
+                Vector2 reference = AnchorReference();
+                _anchoredPosition = new Vector2(value.x - reference.x, value.y - reference.y);
+            }
+        }
+
+        /// <summary>The canvas that drives this root transform to cover the screen, or null.</summary>
+        internal Canvas ScreenCanvas()
+        {
+            if (parent != null || gameObject == null) return null;
+            Canvas canvas = GetComponent<Canvas>();
+            if (canvas == null) return null;
+            if (canvas.renderMode == RenderMode.ScreenSpaceOverlay || canvas.renderMode == RenderMode.ScreenSpaceCamera)
+                return canvas;
+            return null;
+        }
+
+        /// <summary>Width and height of the rect.</summary>
+        internal Vector2 Size()
+        {
+            Canvas canvas = ScreenCanvas();
+            if (canvas != null)
+            {
+                float scale = canvas.ScaleFactor;
+                if (scale <= 0f) scale = 1f;
+                return new Vector2(ScreenWidth / scale, ScreenHeight / scale);
+            }
+            RectTransform p = parent as RectTransform;
+            Vector2 parentSize = p != null ? p.Size() : new Vector2(0f, 0f);
+            return new Vector2(parentSize.x * (_anchorMax.x - _anchorMin.x) + _sizeDelta.x,
+                               parentSize.y * (_anchorMax.y - _anchorMin.y) + _sizeDelta.y);
+        }
+
+        /// <summary>
+        /// Where anchoredPosition (0,0) puts the pivot, in the parent's local space: parentRect.min +
+        /// parentRect.size * Lerp(anchorMin, anchorMax, pivot). Without a RectTransform parent it is the origin.
+        /// </summary>
+        private Vector2 AnchorReference()
+        {
+            RectTransform p = parent as RectTransform;
+            if (p == null) return new Vector2(0f, 0f);
+            Vector2 size = p.Size();
+            float minX = -p._pivot.x * size.x;
+            float minY = -p._pivot.y * size.y;
+            float ax = _anchorMin.x + (_anchorMax.x - _anchorMin.x) * _pivot.x;
+            float ay = _anchorMin.y + (_anchorMax.y - _anchorMin.y) * _pivot.y;
+            return new Vector2(minX + size.x * ax, minY + size.y * ay);
+        }
+
+        /// <summary>The rect's corners in world space: bottom-left, top-left, top-right, bottom-right.</summary>
+        internal Vector3[] WorldCorners()
+        {
+            Vector2 size = Size();
+            float x0 = -_pivot.x * size.x;
+            float y0 = -_pivot.y * size.y;
+            float x1 = x0 + size.x;
+            float y1 = y0 + size.y;
+            return new Vector3[]
+            {
+                TransformPoint(new Vector3(x0, y0, 0f)),
+                TransformPoint(new Vector3(x0, y1, 0f)),
+                TransformPoint(new Vector3(x1, y1, 0f)),
+                TransformPoint(new Vector3(x1, y0, 0f)),
+            };
+        }
+
+        /// <summary>
+        /// A screen point as fractions (a along the bottom edge, b along the left edge) of the rect seen
+        /// from the screen; false when the rect has no area on screen.
+        /// </summary>
+        internal bool ScreenFractions(Vector2 screenPoint, out float a, out float b)
+        {
+            Vector3[] c = WorldCorners();
+            float ux = c[3].x - c[0].x, uy = c[3].y - c[0].y;
+            float vx = c[1].x - c[0].x, vy = c[1].y - c[0].y;
+            float det = ux * vy - uy * vx;
+            if (Math.Abs(det) < 1e-12f)
+            {
+                a = 0f;
+                b = 0f;
+                return false;
+            }
+            float px = screenPoint.x - c[0].x, py = screenPoint.y - c[0].y;
+            a = (px * vy - py * vx) / det;
+            b = (ux * py - uy * px) / det;
+            return true;
+        }
+    }
+
+    /// <summary>Screen-point tests on RectTransforms. Overlay canvases only: the camera is not used.</summary>
+    public static class RectTransformUtility
+    {
+        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
+        {
+            if (rect == null) return false;
+            if (!rect.ScreenFractions(screenPoint, out float a, out float b)) return false;
+            return a >= 0f && a <= 1f && b >= 0f && b <= 1f;
+        }
+
+        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
+        {
+            localPoint = new Vector2(0f, 0f);
+            if (rect == null) return false;
+            if (!rect.ScreenFractions(screenPoint, out float a, out float b)) return false;
+            Vector2 size = rect.Size();
+            Vector2 pivot = rect.pivot;
+            localPoint = new Vector2((a - pivot.x) * size.x, (b - pivot.y) * size.y);
+            return true;
+        }
+    }
+}
