@@ -93,6 +93,7 @@ namespace UnityEngine
                 }
             }
             var c = (Component)Activator.CreateInstance(type, true);
+            if (c is MonoBehaviour) Cloner.FillSerialized(c, 0);
             c.Attach(this);
             Components.Add(c);
             return c;

@@ -206,6 +206,29 @@ namespace UnityEngine
             return engineType ? v : Skip;
         }
 
+        /// <summary>As the engine's serializer does for a new script: null arrays, lists, strings and serializable objects in serialized fields become empty ones.</summary>
+        internal static void FillSerialized(object target, int depth)
+        {
+            if (depth > 7) return;
+            for (Type t = target.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!IsSerialized(f) || f.GetValue(target) != null) continue;
+                    Type ft = f.FieldType;
+                    if (ft == typeof(string)) f.SetValue(target, "");
+                    else if (ft.IsArray && ft.GetArrayRank() == 1) f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
+                    else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(target, Activator.CreateInstance(ft));
+                    else if (ft.IsClass && !typeof(Object).IsAssignableFrom(ft) && ft.IsDefined(typeof(SerializableAttribute), false) && ft.GetConstructor(Type.EmptyTypes) != null)
+                    {
+                        object v = Activator.CreateInstance(ft);
+                        FillSerialized(v, depth + 1);
+                        f.SetValue(target, v);
+                    }
+                }
+            }
+        }
+
         /// <summary>Runs Awake/OnEnable on the new tree once it is complete.</summary>
         internal static void Activate(GameObject copy) => copy.NotifyActivation();
     }
@@ -253,6 +276,7 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
+    [System.Serializable]
     public class UnityEvent
     {
         readonly System.Collections.Generic.List<UnityAction> listeners = new System.Collections.Generic.List<UnityAction>();

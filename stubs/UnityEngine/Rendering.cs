@@ -43,6 +43,9 @@ namespace UnityEngine
         public bool HasProperty(int nameID)
             => Colors.ContainsKey(nameID) || Floats.ContainsKey(nameID) || (ShaderValue != null && ShaderValue.Properties.Contains(nameID));
 
+        /// <summary>The main colour.</summary>
+        public Color color { get; set; } = new Color(1f, 1f, 1f, 1f);
+
         public void EnableKeyword(string keyword) => Keywords.Add(keyword);
         public void SetColor(int nameID, Color value) => Colors[nameID] = value;
         public void SetFloat(int nameID, float value) => Floats[nameID] = value;
