@@ -624,7 +624,7 @@ public class BichoEstorbo : MonoBehaviour
         for (int i = 0; i < _cristales.Length; i++)
         {
             var c = _cristales[i];
-            if (c == null || c.Estado == Cristal.EstadoCristal.Apagado) continue;
+            if (c == null || c.Estado == EstadoCristal.Dormido) continue;
             // Contact means the glow's edge reaches the body. The distance runs from the crystal
             // centre to the capsule surface.
             if (DistanciaAlCuerpo((Vector2)c.transform.position) <= _radiosCristal[i])

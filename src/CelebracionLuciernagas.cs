@@ -70,8 +70,8 @@ public class CelebracionLuciernagas : MonoBehaviour
             if (fotogramas != null && fotogramas.Length > 0)
             {
                 r.sprite = fotogramas[0];
-                var anim = go.AddComponent<AnimacionLumi>();
-                anim.fotogramas = fotogramas;
+                var anim = go.AddComponent<AnimacionCuadros>();
+                anim.cuadros = fotogramas;
             }
             // Glow tras la bailarina (hijo, para que vaya con ella).
             if (spriteGlow != null)

@@ -32,7 +32,7 @@ public class ColocadorDeNotas : MonoBehaviour
         _lleno = new bool[n];
         for (int i = 0; i < n; i++)
         {
-            AnimacionCristal anim = _puzzle.cristales[i].GetComponentInChildren<AnimacionCristal>();
+            AnimacionCuadros anim = _puzzle.cristales[i].GetComponentInChildren<AnimacionCuadros>();
             if (anim != null)
             {
                 _visuales[i] = anim.GetComponent<SpriteRenderer>();
@@ -78,10 +78,10 @@ public class ColocadorDeNotas : MonoBehaviour
 
                     // El cristal del hueco pinta el sprite de la nota.
                     SpriteRenderer img = nota.GetComponentInChildren<SpriteRenderer>();
-                    AnimacionCristal anim = _puzzle.cristales[i].GetComponentInChildren<AnimacionCristal>();
+                    AnimacionCuadros anim = _puzzle.cristales[i].GetComponentInChildren<AnimacionCuadros>();
                     if (img != null && anim != null)
                     {
-                        anim.fotogramas = new Sprite[] { img.sprite };
+                        anim.cuadros = new Sprite[] { img.sprite };
                         _visuales[i].sprite = img.sprite;
                         Color c = _visuales[i].color;
                         // Keeps the slot's current alpha so the ghost-to-solid fade below

@@ -367,7 +367,7 @@ public class ComportamientoLumi : MonoBehaviour
         {
             Obstaculo o = obstaculos[i];
             Vector2 centro = o.transform.position;
-            if (o.forma == FormaObstaculo.Circulo)
+            if (o.forma == Obstaculo.Forma.Circulo)
             {
                 _rejilla.MarcarCirculo(centro, o.radio + margenObstaculo);
             }

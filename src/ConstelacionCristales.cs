@@ -31,7 +31,7 @@ public class ConstelacionCristales : MonoBehaviour
             return;
         }
 
-        // The expected crystal is the lowest indiceOrden still Apagado, or −1 if none. Any other
+        // The expected crystal is the lowest indiceOrden still Dormido, or −1 if none. Any other
         // crystal switches off the whole set.
         if (requiereOrden && cristal.indiceOrden != SiguienteEnOrden())
         {
@@ -55,7 +55,7 @@ public class ConstelacionCristales : MonoBehaviour
         foreach (Cristal c in cristales)
         {
             // Null entries are skipped here, but in Update a null entry blocks completion forever.
-            if (c == null || c.Estado != Cristal.Fase.Apagado)
+            if (c == null || c.Estado != EstadoCristal.Dormido)
             {
                 continue;
             }
@@ -78,10 +78,10 @@ public class ConstelacionCristales : MonoBehaviour
         {
             if (cristales[i] == null)
             {
-                // Completion is re-checked every frame. Any null or Apagado crystal postpones it.
+                // Completion is re-checked every frame. Any null or Dormido crystal postpones it.
                 return;
             }
-            if (cristales[i].Estado == Cristal.Fase.Apagado)
+            if (cristales[i].Estado == EstadoCristal.Dormido)
             {
                 return;
             }

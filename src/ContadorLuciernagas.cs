@@ -204,7 +204,7 @@ public class ContadorLuciernagas : MonoBehaviour
         {
             int abiertas = 0;
             for (int i = 0; i < _flores.Length; i++)
-                if (_flores[i] != null && _flores[i].Estado != Cristal.EstadoCristal.Oscuro) abiertas++;
+                if (_flores[i] != null && _flores[i].Estado != EstadoCristal.Dormido) abiertas++;
             _textoFlores.text = abiertas.ToString() + "/" + _flores.Length.ToString();
         }
     }

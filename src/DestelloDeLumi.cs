@@ -97,7 +97,7 @@ public class DestelloDeLumi : MonoBehaviour
     {
         if (_aura != null) return;
 
-        var anim = GetComponentInChildren<AnimacionLumi>();
+        var anim = GetComponentInChildren<AnimacionCuadros>();
         // The body renderer is looked up before the AuraDestello object exists, so
         // GetComponentInChildren cannot pick the aura's own SpriteRenderer by mistake.
         _cuerpo = anim != null ? anim.GetComponent<SpriteRenderer>() : GetComponentInChildren<SpriteRenderer>();

@@ -84,7 +84,7 @@ public class FlorHogar : MonoBehaviour
                 total++;
                 // Once the resolver reports completion, every counted crystal shows as done,
                 // whatever its own state.
-                if (c.Estado != EstadoCristal.Apagado || resolutor.Completado) abiertas++;
+                if (c.Estado != EstadoCristal.Dormido || resolutor.Completado) abiertas++;
             }
         }
         _anillo.Fijar(total, abiertas);

@@ -35,7 +35,7 @@ public class ImagenAlActivar : MonoBehaviour
         if (cristal == null) return;
         // The inequality works as an XOR: with invertir off the image shows while the crystal is
         // not Dormido, and with it on the image shows while the crystal is Dormido.
-        float objetivo = (cristal.Estado != Cristal.EstadoCristal.Dormido) != invertir ? alfaVisible : 0f;
+        float objetivo = (cristal.Estado != EstadoCristal.Dormido) != invertir ? alfaVisible : 0f;
         _alfa = Mathf.MoveTowards(_alfa, objetivo, velocidadFundido * Time.deltaTime);
         Aplicar();
     }

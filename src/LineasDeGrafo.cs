@@ -48,7 +48,7 @@ public class LineasDeGrafo : MonoBehaviour
             if (a == null || b == null) continue;
 
             // “Conectados” = ambos extremos iluminados. Se traza hacia 1 o se deshace hacia 0.
-            bool ok = a.Estado != Cristal.EstadoCristal.Dormido && b.Estado != Cristal.EstadoCristal.Dormido;
+            bool ok = a.Estado != EstadoCristal.Dormido && b.Estado != EstadoCristal.Dormido;
             float dist = Vector2.Distance(a.transform.position, b.transform.position);
             // The step is divided by the gap so the tip travels velocidadTrazo world units per
             // second whatever the length. At 9 u/s over 3 units, progress rises by 3 per second,

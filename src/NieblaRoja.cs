@@ -47,7 +47,7 @@ public class NieblaRoja : MonoBehaviour
             // Fewer than two crystals, or any null or inactive one, means no beam.
             if (constelacion == null || constelacion.cristales == null || constelacion.cristales.Length < 2) return false;
             foreach (Cristal c in constelacion.cristales)
-                if (c == null || c.Estado == EstadoCristal.Inactivo) return false;
+                if (c == null || c.Estado == EstadoCristal.Dormido) return false;
             return true;
         }
     }

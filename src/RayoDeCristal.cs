@@ -157,9 +157,9 @@ public class RayoDeCristal : MonoBehaviour
         Tramos.Clear();
         _hayImpacto = false;
 
-        // Any state other than Apagado emits. With no Cristal on the object, only emitirSiempre
+        // Any state other than Dormido emits. With no Cristal on the object, only emitirSiempre
         // makes it emit.
-        if (emitirSiempre || (_cristal != null && _cristal.Estado != EstadoCristal.Apagado))
+        if (emitirSiempre || (_cristal != null && _cristal.Estado != EstadoCristal.Dormido))
             Trazar();
         Pintar();
         ActualizarChispas();
@@ -241,8 +241,8 @@ public class RayoDeCristal : MonoBehaviour
                 bool apagado = otro.laNieblaLoDesactiva
                     && CampoNiebla.PuntoBloqueadoQueApaga(otro.transform.position);
                 // The beam ends at the crystal even when fog keeps it asleep. Only a crystal that
-                // is Apagado and not blocked gets woken.
-                if (otro.Estado == EstadoCristal.Apagado && !apagado)
+                // is Dormido and not blocked gets woken.
+                if (otro.Estado == EstadoCristal.Dormido && !apagado)
                     otro.MarcarActivo();
                 return;
             }

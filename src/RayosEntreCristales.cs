@@ -74,7 +74,7 @@ public class RayosEntreCristales : MonoBehaviour
     // «Despierto» = cualquier estado distinto de apagado.
     private static bool Despierto(Cristal c)
     {
-        return c != null && c.Estado != EstadoCristal.Apagado;
+        return c != null && c.Estado != EstadoCristal.Dormido;
     }
 
     private void Update()

@@ -53,7 +53,7 @@ public class RescateLuciernagas : MonoBehaviour
         {
             // A null entry also stops the check, so every slot must hold a firefly for the rescue
             // to complete.
-            if (l == null || l.Fase == FaseRescate.Perdida)
+            if (l == null || l.Fase == LuciernagaPerdida.Estado.Dormida)
             {
                 return;
             }

@@ -74,7 +74,7 @@ public class ResolutorNivel : MonoBehaviour
         }
         // This also completes the level when crystals are lit without IntentarActivar. A destroyed
         // crystal blocks completion.
-        if (_cristales.All(c => c != null && c.Estado != EstadoCristal.Apagado))
+        if (_cristales.All(c => c != null && c.Estado != EstadoCristal.Dormido))
         {
             CompletarNivel();
         }
@@ -101,7 +101,7 @@ public class ResolutorNivel : MonoBehaviour
 
         cristal.MarcarActivo();
 
-        if (_cristales.All(c => c.Estado != EstadoCristal.Apagado))
+        if (_cristales.All(c => c.Estado != EstadoCristal.Dormido))
         {
             CompletarNivel();
         }
@@ -113,7 +113,7 @@ public class ResolutorNivel : MonoBehaviour
         // any crystal sharing it passes.
         for (int i = 0; i < _cristales.Count; i++)
         {
-            if (_cristales[i].Estado == EstadoCristal.Apagado)
+            if (_cristales[i].Estado == EstadoCristal.Dormido)
             {
                 return _cristales[i].indiceOrden;
             }

@@ -314,7 +314,7 @@ public class SemillaDeLuz : MonoBehaviour
         // de un vistazo "están llamándome".
         foreach (var c in constelacion.cristales)
         {
-            if (c == null || c.Estado != Cristal.Dado.Dormido) continue;
+            if (c == null || c.Estado != EstadoCristal.Dormido) continue;
             Vector2 d = (Vector2)c.transform.position - _rb.position;
             float dist = d.magnitude;
             // Distances under 0.01 are skipped so d / dist never divides by almost zero.
@@ -422,7 +422,7 @@ public class SemillaDeLuz : MonoBehaviour
         // Entrega de la luz: al farol que tenga delante y siga dormido.
         foreach (var c in constelacion.cristales)
         {
-            if (c == null || c.Estado != Cristal.Dado.Dormido) continue;
+            if (c == null || c.Estado != EstadoCristal.Dormido) continue;
             // Every sleeping lantern in range gets IntentarActivar, and its velocity is cut to
             // 20%, every frame while it stays Dormido.
             if (Vector2.Distance(c.transform.position, transform.position) <= radioEntrega)

@@ -31,7 +31,7 @@ public class SugerenciaInicial : MonoBehaviour
         // Alguien encendió un cristal: la sugerencia ya no hace falta.
         foreach (Cristal c in _cristales)
         {
-            if (c != null && c.Estado != PapelEsperanza.EstadoCristal.SinActivar)
+            if (c != null && c.Estado != EstadoCristal.Dormido)
             { enabled = false; return; }
         }
 
@@ -42,7 +42,7 @@ public class SugerenciaInicial : MonoBehaviour
         bool algunaPista = false;
         foreach (Cristal c in _cristales)
         {
-            if (c == null || c.Estado != PapelEsperanza.EstadoCristal.SinActivar) continue;
+            if (c == null || c.Estado != EstadoCristal.Dormido) continue;
             c.MostrarPista();
             algunaPista = true;
         }
