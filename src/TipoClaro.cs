@@ -1,0 +1,7 @@
+/// <summary>
+/// Familia de desafío de un claro (<see cref="DefinicionClaro.tipo"/>).
+/// </summary>
+public enum TipoClaro
+{
+    Laberinto
+}
