@@ -14,7 +14,8 @@ public static class ZonaSegura
         Rect segura = Screen.safeArea;
         // Píxeles de pantalla a unidades del canvas (el canvas mide lo que su escalador decida).
         Canvas canvas = rt.GetComponentInParent<Canvas>();
-        float escala = canvas != null ? ((RectTransform)canvas.transform).rect.width / Screen.width : 1f;
+        RectTransform lienzo = canvas != null ? canvas.GetComponent<RectTransform>() : null;
+        float escala = lienzo != null ? lienzo.rect.width / Screen.width : 1f;
 
         Vector2 mover = Vector2.zero;
         if (rt.anchorMax.x <= 0f) mover.x += segura.xMin;                  // borde izquierdo
