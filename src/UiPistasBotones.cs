@@ -33,7 +33,7 @@ public static class UiPistasBotones
         fila.localScale = Vector3.one * escala;
 
         // Las pistas de antes se esconden; las pedidas se reutilizan por el nombre de su botón.
-        for (int i = 0; i < fila.childCount; i++) fila.GetChild(i).gameObject.SetActive(false);
+        foreach (Image previa in fila.GetComponentsInChildren<Image>(true)) previa.gameObject.SetActive(false);
         for (int i = 0; i < sprites.Length; i++)
         {
             Transform pista = fila.Find(sprites[i]);

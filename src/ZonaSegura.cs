@@ -17,11 +17,15 @@ public static class ZonaSegura
         RectTransform lienzo = canvas != null ? canvas.GetComponent<RectTransform>() : null;
         float escala = lienzo != null ? lienzo.rect.width / Screen.width : 1f;
 
+        // Recorte de cada borde: abajo-izquierda es la esquina de la zona segura; arriba-derecha,
+        // lo que queda entre su otra esquina y el borde de la pantalla.
+        Vector2 inicio = segura.position;
+        Vector2 fin = new Vector2(Screen.width, Screen.height) - (segura.position + segura.size);
         Vector2 mover = Vector2.zero;
-        if (rt.anchorMax.x <= 0f) mover.x += segura.xMin;                  // borde izquierdo
-        if (rt.anchorMin.x >= 1f) mover.x -= Screen.width - segura.xMax;   // borde derecho
-        if (rt.anchorMax.y <= 0f) mover.y += segura.yMin;                  // borde inferior
-        if (rt.anchorMin.y >= 1f) mover.y -= Screen.height - segura.yMax;  // borde superior
+        if (rt.anchorMax.x <= 0f) mover.x += inicio.x;   // borde izquierdo
+        if (rt.anchorMin.x >= 1f) mover.x -= fin.x;      // borde derecho
+        if (rt.anchorMax.y <= 0f) mover.y += inicio.y;   // borde inferior
+        if (rt.anchorMin.y >= 1f) mover.y -= fin.y;      // borde superior
         rt.anchoredPosition += mover * escala;
     }
 }
