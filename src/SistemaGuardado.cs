@@ -70,7 +70,7 @@ public static class SistemaGuardado
 {
     // Proveedor de almacenamiento: cambiar aquí (o con EstablecerProveedor) es el único punto
     // donde se sustituye el guardado local JSON por el almacenamiento propio de la plataforma.
-    static IProveedorAlmacenamiento _proveedor = new AlmacenamientoJsonLocal();
+    static IProveedorAlmacenamiento _proveedor = Application.platform == RuntimePlatform.Switch ? new AlmacenamientoPlayerPrefsSwitch() : new AlmacenamientoJsonLocal();
 
     static DatosPartida _datos;
 
