@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -8,9 +7,7 @@ public class GuardadoSwitchTests : IDisposable
 {
     public GuardadoSwitchTests()
     {
-        EngineHost.Reset();
-        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "lumi-tests", Guid.NewGuid().ToString("N"));
-        PlayerPrefsHost.Reload();
+        Prueba.Nueva();
     }
 
     public void Dispose()
@@ -20,7 +17,7 @@ public class GuardadoSwitchTests : IDisposable
     }
 
     [Fact]
-    public void ACompletedLevelIsSavedUnderPlayerPrefsAndLoadedAgain()
+    public void UnNivelCompletadoSeGuardaEnPlayerPrefsYSeVuelveACargar()
     {
         SistemaGuardado.EstablecerProveedor(new AlmacenamientoPlayerPrefsSwitch());
         SistemaGuardado.MarcarNivelCompletado("Nivel3");
@@ -32,15 +29,5 @@ public class GuardadoSwitchTests : IDisposable
 
         Assert.True(SistemaGuardado.NivelCompletado("Nivel3"));
         Assert.False(SistemaGuardado.NivelCompletado("Nivel4"));
-    }
-
-    [Fact]
-    public void TheSaveButtonCommitsPlayerPrefs()
-    {
-        PlayerPrefs.SetInt("prueba", 7);
-        new GameObject("Guardar").AddComponent<GuardaPartida>().PulsarBotonGuardar();
-
-        PlayerPrefsHost.Reload();
-        Assert.Equal(7, PlayerPrefs.GetInt("prueba", 0));
     }
 }

@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using UnityEngine;
-using UnityEngine.InputSystem;
 using Xunit;
 
 /// <summary>J12: two Joy-Cons on PC, fed with input reports the way the device sends them, drive
@@ -14,9 +12,8 @@ public class JoyConTests : IDisposable
 
     public JoyConTests()
     {
-        EngineHost.Reset();
-        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "lumi-tests", Guid.NewGuid().ToString("N"));
-        _entrada = new GameObject("Entrada").AddComponent<EntradaJoyCon>();
+        Prueba.Nueva();
+        _entrada = Prueba.Con<EntradaJoyCon>();
         _izq = new JoyConPC.Mando(true);
         _der = new JoyConPC.Mando(false);
         JoyConPC.Colocar(_izq, _der);
@@ -58,7 +55,7 @@ public class JoyConTests : IDisposable
     }
 
     [Fact]
-    public void ZlOfTheLeftJoyConConcentratesTheLight()
+    public void ZLDelIzquierdoConcentraLaLuz()
     {
         Frames(30, Informe(izquierdo: 0x80), Informe());
 
@@ -68,7 +65,7 @@ public class JoyConTests : IDisposable
     }
 
     [Fact]
-    public void LTogglesFollowingOncePerPress()
+    public void LAlternaElSeguimientoUnaVezPorPulsacion()
     {
         Frames(5, Informe(izquierdo: 0x40), Informe());
         Assert.False(_entrada.SigueLinterna);
@@ -79,7 +76,7 @@ public class JoyConTests : IDisposable
     }
 
     [Fact]
-    public void TiltingTheLeftJoyConAimsTheLight()
+    public void InclinarElIzquierdoApuntaLaLuz()
     {
         // 600 deg/s of yaw (the left controller's z axis is reversed) over the report's three
         // 5 ms samples is 9 degrees, half of the 18-degree range; then the controller is still.
@@ -92,7 +89,7 @@ public class JoyConTests : IDisposable
     }
 
     [Fact]
-    public void AFastTurnOfTheRightJoyConPuffsOnce()
+    public void UnGiroRapidoDelDerechoLanzaUnPuff()
     {
         int puffs = 0;
         _entrada.AlPuff += _ => puffs++;
@@ -106,7 +103,7 @@ public class JoyConTests : IDisposable
     }
 
     [Fact]
-    public void UpReCentresTheLeftJoyCon()
+    public void ArribaRecentraElIzquierdo()
     {
         Frames(1, Informe(giroZ: -8571), Informe());
         Frames(1, Informe(izquierdo: 0x02), Informe());
@@ -117,7 +114,7 @@ public class JoyConTests : IDisposable
     }
 
     [Fact]
-    public void WithNoPairTheKeyboardDrives()
+    public void SinParMandaElTeclado()
     {
         JoyConPC.Colocar(null, null);
         int puffs = 0;
