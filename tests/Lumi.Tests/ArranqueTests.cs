@@ -1,16 +1,24 @@
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>J1: the start-up hooks and scene 0.</summary>
 public class ArranqueTests
 {
     [Fact]
-    public void ElArranqueAbreLaEscenaCero()
+    public void ElArranqueAlzaElAudioYAbreLaEscenaCero()
     {
         Prueba.Nueva("Untitled");
-        EngineHost.Boot(typeof(TextosAyuda).Assembly);
+        EngineHost.Boot(typeof(GestorAudio).Assembly);
         EngineHost.Frame();
-        Assert.Equal("MenuPrincipal", EngineHost.ActiveSceneName);
+        Assert.Equal(0, SceneManager.GetActiveScene().buildIndex);
+        var audio = Object.FindFirstObjectByType<GestorAudio>();
+        Assert.NotNull(audio);
+
+        SceneManager.LoadScene("Nivel1");
+        EngineHost.Frame();
+        Assert.Equal("Nivel1", EngineHost.ActiveSceneName);
+        Assert.Same(audio, Object.FindFirstObjectByType<GestorAudio>());
         Assert.Empty(EngineHost.Exceptions);
     }
 }
