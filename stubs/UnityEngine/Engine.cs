@@ -278,6 +278,7 @@ namespace UnityEngine
             Engine.Reset();
             Time.Reset();
             SceneManager.Pending = null;
+            SceneManager.Builders.Clear();
             InputSystem.InputSystemHost.Reset();
             Application.QuitRequested = false;
             Application.platform = RuntimePlatform.LinuxPlayer;

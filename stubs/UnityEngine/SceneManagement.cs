@@ -70,14 +70,6 @@ namespace UnityEngine.SceneManagement
             if (Builders.TryGetValue(BuildList[index], out Action build)) build();
             sceneLoaded?.Invoke(active, LoadSceneMode.Single);
         }
-
-        internal static void Reset()
-        {
-            BuildList.Clear();
-            Builders.Clear();
-            sceneLoaded = null;
-            Pending = null;
-        }
     }
 
     public static class SceneUtility
