@@ -1,0 +1,68 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+/// <summary>J6 (la escena Ajustes) y J7 (los ajustes abiertos desde la pausa).</summary>
+public class AjustesTests
+{
+    /// <summary>Mundo limpio en la escena dada, con un guardado nuevo en una carpeta temporal.</summary>
+    private static void MundoNuevo(string escena)
+    {
+        EngineHost.Reset(escena);
+        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "lumi_" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(Application.persistentDataPath);
+        // Olvida los datos cargados por otra prueba: la siguiente lectura viene del archivo nuevo.
+        SistemaGuardado.EstablecerProveedor(new AlmacenamientoJsonLocal());
+    }
+
+    [Fact]
+    public void EnLaEscenaAjustes_ElAlemanReetiquetaYSeGuarda_YVolverLlevaAlMenuPrincipal()
+    {
+        MundoNuevo("Ajustes");
+        EngineHost.SetBuildList("MenuPrincipal", "Ajustes");
+        EngineHost.RegisterScene("MenuPrincipal", () => { });
+        EngineHost.RegisterScene("Ajustes", () => { });
+        new GameObject("AjustesMenu").AddComponent<AjustesMenu>();
+        EngineHost.Frame();
+        Assert.Contains("Language:  English", EngineHost.VisibleTexts());
+
+        for (int i = 0; i < 6; i++) EngineHost.PressKey("downArrow");  // hasta "idioma"
+        EngineHost.PressKey("rightArrow");                              // inglés -> alemán
+
+        Assert.Contains("Sprache:  Deutsch", EngineHost.VisibleTexts());
+        Assert.Contains("Lichtempfindlichkeit:  100%", EngineHost.VisibleTexts());
+        SistemaGuardado.EstablecerProveedor(new AlmacenamientoJsonLocal());   // relee el archivo
+        Assert.Equal(2, SistemaGuardado.Ajustes.idioma);
+
+        for (int i = 0; i < 3; i++) EngineHost.PressKey("downArrow");  // hasta "volver"
+        Assert.Contains("Zurück", EngineHost.VisibleTexts());
+        EngineHost.PressKey("enter");
+        Assert.Equal("MenuPrincipal", EngineHost.ActiveSceneName);
+    }
+
+    [Fact]
+    public void DesdeLaPausa_AjustesSeAbreEncima_EscapeLoCierraYLaPausaSigue()
+    {
+        MundoNuevo("Nivel1");
+        AjustesMenu.UltimoCierre = -1f;     // un cierre de otra prueba no cuenta en este mundo
+        MenuPausa pausa = new GameObject("MenuPausa").AddComponent<MenuPausa>();
+        EngineHost.Frame();
+
+        EngineHost.PressKey("escape");      // pausa
+        EngineHost.PressKey("downArrow");   // "ajustes"
+        EngineHost.PressKey("enter");
+        Assert.True(AjustesMenu.OverlayActivo);
+        Assert.True(EntradaJoyCon.Bloqueada);
+        Assert.Contains("Back", EngineHost.VisibleTexts());
+        Assert.DoesNotContain("Continue", EngineHost.VisibleTexts());
+
+        EngineHost.PressKey("escape");
+        EngineHost.Run(0.5f);
+        Assert.False(AjustesMenu.OverlayActivo);
+        Assert.False(EntradaJoyCon.Bloqueada);
+        Assert.True(pausa.Pausado);
+        Assert.Contains("Continue", EngineHost.VisibleTexts());
+        Assert.DoesNotContain("Back", EngineHost.VisibleTexts());
+    }
+}
