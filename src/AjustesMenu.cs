@@ -193,7 +193,7 @@ public class AjustesMenu : MonoBehaviour
 
     /// <summary>Sube o baja un valor continuo una décima, dentro de su rango.</summary>
     private static float Paso(float valor, int direccion, float minimo, float maximo)
-        => Mathf.Clamp(Mathf.Round(valor * 10f + direccion) / 10f, minimo, maximo);
+        => Mathf.Clamp((Mathf.RoundToInt(valor * 10f) + direccion) / 10f, minimo, maximo);
 
     /// <summary>Texto del valor actual de una opción, o null si no tiene ("volver").</summary>
     private static string Valor(string clave)
