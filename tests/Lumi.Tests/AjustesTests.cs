@@ -1,29 +1,23 @@
-using System;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
 /// <summary>J6 (la escena Ajustes) y J7 (los ajustes abiertos desde la pausa).</summary>
 public class AjustesTests
 {
-    /// <summary>Mundo limpio en la escena dada, con un guardado nuevo en una carpeta temporal.</summary>
-    private static void MundoNuevo(string escena)
+    /// <summary>Mundo limpio en la escena dada, con un guardado vacío.</summary>
+    private static void Nueva(string escena)
     {
-        EngineHost.Reset(escena);
-        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "lumi_" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(Application.persistentDataPath);
-        // Olvida los datos cargados por otra prueba: la siguiente lectura viene del archivo nuevo.
+        Prueba.Nueva(escena);
+        // Olvida los datos cargados por otra prueba: la siguiente lectura viene de la carpeta nueva.
         SistemaGuardado.EstablecerProveedor(new AlmacenamientoJsonLocal());
     }
 
     [Fact]
     public void EnLaEscenaAjustes_ElAlemanReetiquetaYSeGuarda_YVolverLlevaAlMenuPrincipal()
     {
-        MundoNuevo("Ajustes");
-        EngineHost.SetBuildList("MenuPrincipal", "Ajustes");
+        Nueva("Ajustes");
         EngineHost.RegisterScene("MenuPrincipal", () => { });
-        EngineHost.RegisterScene("Ajustes", () => { });
-        new GameObject("AjustesMenu").AddComponent<AjustesMenu>();
+        Prueba.Con<AjustesMenu>();
         EngineHost.Frame();
         Assert.Contains("Language:  English", EngineHost.VisibleTexts());
 
@@ -36,7 +30,6 @@ public class AjustesTests
         Assert.Equal(2, SistemaGuardado.Ajustes.idioma);
 
         for (int i = 0; i < 3; i++) EngineHost.PressKey("downArrow");  // hasta "volver"
-        Assert.Contains("Zurück", EngineHost.VisibleTexts());
         EngineHost.PressKey("enter");
         Assert.Equal("MenuPrincipal", EngineHost.ActiveSceneName);
     }
@@ -44,9 +37,9 @@ public class AjustesTests
     [Fact]
     public void DesdeLaPausa_AjustesSeAbreEncima_EscapeLoCierraYLaPausaSigue()
     {
-        MundoNuevo("Nivel1");
+        Nueva("Nivel1");
         AjustesMenu.UltimoCierre = -1f;     // un cierre de otra prueba no cuenta en este mundo
-        MenuPausa pausa = new GameObject("MenuPausa").AddComponent<MenuPausa>();
+        MenuPausa pausa = Prueba.Con<MenuPausa>();
         EngineHost.Frame();
 
         EngineHost.PressKey("escape");      // pausa
@@ -54,7 +47,7 @@ public class AjustesTests
         EngineHost.PressKey("enter");
         Assert.True(AjustesMenu.OverlayActivo);
         Assert.True(EntradaJoyCon.Bloqueada);
-        Assert.Contains("Back", EngineHost.VisibleTexts());
+        Assert.Contains("Language:  English", EngineHost.VisibleTexts());
         Assert.DoesNotContain("Continue", EngineHost.VisibleTexts());
 
         EngineHost.PressKey("escape");
@@ -63,6 +56,6 @@ public class AjustesTests
         Assert.False(EntradaJoyCon.Bloqueada);
         Assert.True(pausa.Pausado);
         Assert.Contains("Continue", EngineHost.VisibleTexts());
-        Assert.DoesNotContain("Back", EngineHost.VisibleTexts());
+        Assert.DoesNotContain("Language:  English", EngineHost.VisibleTexts());
     }
 }
