@@ -183,7 +183,7 @@ public static class SistemaGuardado
             // The blank data is not written here, so the unreadable file stays as it is until the
             // next Guardar.
             Debug.LogWarning($"[Lumi] No se pudo leer el guardado ({e.Message}); se empieza de cero.");
-            _datos = new DatosPartida();
+            _datos = new DatosPartida { version = VersionActual };
         }
     }
 
