@@ -114,19 +114,23 @@ public class EntradaTests : IDisposable
     }
 
     [Fact]
-    public void EnLaPausaBCierraAAceptaYElClicEligeLaOpcionBajoElPuntero()
+    public void EnLaPausaAAceptaBVuelveYElClicEligeLaOpcionBajoElPuntero()
     {
         EngineHost.RegisterScene("MenuPrincipal", () => { });
+        AjustesMenu.UltimoCierre = -1f;
         var pausa = Prueba.Con<MenuPausa>();
         var pad = InputSystemHost.ConnectGamepad();
         EngineHost.Frame();
 
         Pulsar(pad.startButton);
+        Pulsar(pad.dpad.down);
+        Pulsar(pad.buttonEast);         // A accepts "Ajustes"
+        Assert.True(AjustesMenu.OverlayActivo);
+        Pulsar(pad.buttonSouth);        // B leaves Ajustes, back to the pause
+        EngineHost.Run(0.5f);
+        Assert.False(AjustesMenu.OverlayActivo);
         Assert.True(pausa.Pausado);
-        Pulsar(pad.buttonSouth);        // B: cancelar
-        Assert.False(pausa.Pausado);
-        Pulsar(pad.startButton);
-        Pulsar(pad.buttonEast);         // A: aceptar "Continuar"
+        Pulsar(pad.buttonSouth);        // and B closes the pause
         Assert.False(pausa.Pausado);
 
         // A click on "Menú principal", the fifth option, takes it at once.

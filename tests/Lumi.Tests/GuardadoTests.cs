@@ -49,7 +49,7 @@ public class GuardadoTests
     }
 
     [Fact]
-    public void UnGuardadoV0RenumeraSusClavesHastaV5UnaSolaVez()
+    public void UnGuardadoV0RenumeraSusClavesHastaV5YSeReescribe()
     {
         Nueva();
         File.WriteAllText(_archivo, "{\"version\":0,\"nivelesCompletados\":[\"Nivel2_GrayBox\",\"Nivel9_GrayBox\"]," +
@@ -59,10 +59,10 @@ public class GuardadoTests
         Assert.Equal(new[] { "Nivel70_1" }, SistemaGuardado.Datos.luciernagasRecogidas);
         Assert.Equal(0, SistemaGuardado.Ajustes.idioma);
 
-        // The file was rewritten at version 5: a second load leaves the keys as they are.
-        Reiniciar();
-        Assert.Equal(5, SistemaGuardado.Datos.version);
-        Assert.Equal(new[] { "Nivel2", "Nivel70" }, SistemaGuardado.Datos.nivelesCompletados);
+        // The file is rewritten at version 5, so the next load does not migrate it again.
+        var archivo = JsonUtility.FromJson<DatosPartida>(File.ReadAllText(_archivo));
+        Assert.Equal(5, archivo.version);
+        Assert.Equal(new[] { "Nivel2", "Nivel70" }, archivo.nivelesCompletados);
     }
 
     [Fact]
