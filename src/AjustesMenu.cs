@@ -34,7 +34,7 @@ public class AjustesMenu : MonoBehaviour
     public static bool OverlayActivo => _overlay != null;
 
     /// <summary>Tiempo sin escala del último cierre del overlay: el menú de pausa ignora esa misma pulsación.</summary>
-    public static float UltimoCierre = -1f;
+    public static float UltimoCierre { get; private set; } = -1f;
 
     /// <summary>Abre los ajustes encima de la escena actual; si ya están abiertos no hace nada.</summary>
     public static void AbrirOverlay()

@@ -38,7 +38,6 @@ public class AjustesTests
     public void DesdeLaPausa_AjustesSeAbreEncima_EscapeLoCierraYLaPausaSigue()
     {
         Nueva("Nivel1");
-        AjustesMenu.UltimoCierre = -1f;     // un cierre de otra prueba no cuenta en este mundo
         MenuPausa pausa = Prueba.Con<MenuPausa>();
         EngineHost.Frame();
 
