@@ -1,17 +1,21 @@
 // The start: a console program that plays the engine's part for the game's scripts. It registers the
 // build list and what each scene holds, boots, then reads standard input a line at a time: a key name of
 // Keyboard ("downArrow", "enter", "escape", "space", "f3"...) pressed for one frame, "wait S" (run S
-// seconds), "screen" or "quit". After each line it prints the active scene and the visible texts.
+// seconds), "screen" or "quit". After each line it prints the active scene and the visible texts. The save
+// is kept under the user's local data folder, or in the folder given as the first argument.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using UnityEngine;
 
 static class Program
 {
-    static int Main()
+    static int Main(string[] args)
     {
         EngineHost.Reset();
+        // Where the player keeps the save and PlayerPrefs between runs; a folder given as the first argument instead.
+        Application.persistentDataPath = args.Length > 0 ? args[0] : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Lumi");
         var escenas = new List<string> { "MenuPrincipal" };
         for (int i = 1; i <= 70; i++) escenas.Add("Nivel" + i);
         escenas.Add("SeleccionNiveles");
