@@ -418,7 +418,8 @@ public class Colmena : MonoBehaviour
         {
             GameObject rama = new GameObject("Rama", typeof(SpriteRenderer));
             rama.transform.SetParent(transform.parent, false);
-            rama.transform.position = transform.position;
+            rama.transform.SetPositionAndRotation(transform.position, transform.rotation);
+            rama.transform.localScale = transform.localScale;
             SpriteRenderer sr = rama.GetComponent<SpriteRenderer>();
             sr.sprite = spriteRama;
             sr.sortingOrder = cuerpo != null ? cuerpo.sortingOrder : 9;

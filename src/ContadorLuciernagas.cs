@@ -79,7 +79,7 @@ public class ContadorLuciernagas : MonoBehaviour
             _textoLuci = ObtenerTexto(canvasObj.transform, "Texto", new Vector2(0, 1), new Vector2(222, -64), TextAnchor.MiddleLeft);
         }
         ObtenerImagen(canvasObj.transform, "IconoFlor", new Vector2(1, 1), new Vector2(-70, -64), iconoFlor, new Color(1f, 0.82f, 0.45f));
-        _textoFlores = ObtenerTexto(canvasObj.transform, "TextoFlores", new Vector2(1, 1), new Vector2(-222, -64), TextAnchor.MiddleLeft);
+        _textoFlores = ObtenerTexto(canvasObj.transform, "TextoFlores", new Vector2(1, 1), new Vector2(-222, -64), TextAnchor.MiddleRight);
 
         // Solo los elementos recién creados se registran en la zona segura.
         if (mostrarLuciernagas && !yaLuci) ZonaSegura.Meter(BuscarRect(canvasObj.transform, "Icono"));

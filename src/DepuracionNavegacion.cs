@@ -59,6 +59,7 @@ public class DepuracionNavegacion : MonoBehaviour
             if (_activa && Application.isPlaying && _instancia == null)
             {
                 var go = new GameObject("DepuracionNavegacion");
+                DontDestroyOnLoad(go);
                 _instancia = go.AddComponent<DepuracionNavegacion>();
             }
             // Turning it off deactivates rather than destroys, so the pooled spheres and mesh

@@ -258,6 +258,7 @@ public class DerrumbeDeMuro : MonoBehaviour
         for (int i = 0; i < n; i++) centro += bloques[i].bounds.center;
         // With no renderers, the centre stays at the world origin.
         if (n > 0) centro /= n;
+        transform.position = centro;
 
         for (int i = 0; i < n; i++)
         {
@@ -287,7 +288,6 @@ public class DerrumbeDeMuro : MonoBehaviour
         luz.falloffIntensity = 0.5f;
         luz.color = new Color(1f, 0.75f, 0.4f);
         luz.intensity = 3f;
-        transform.position = centro;
 
         // Sparks: sprites that fly off and go out.
         Sprite glow = LlamaAnclaje.CrearSpriteRadial();

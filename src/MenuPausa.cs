@@ -15,6 +15,7 @@ public class MenuPausa : MonoBehaviour
 
     private GameObject _panel;              // Panel visual que contiene el texto
     private Text[] _textos;                 // Un Text por cada opción
+    private Text _titulo;
     private int _indice;                    // Opción actualmente resaltada
     private float _bloqueoNavegacion;       // Evita pasar varias opciones con un tirón del stick
     private RectTransform _botonPausa;
@@ -266,6 +267,7 @@ public class MenuPausa : MonoBehaviour
             }
         }
 
+        _titulo.text = Localizacion.T("pausa");
         // Resalta la opción actual y atenúa las demás
         for (int i = 0; i < _textos.Length; i++)
         {
@@ -426,7 +428,7 @@ public class MenuPausa : MonoBehaviour
         _panel.GetComponent<Image>().color = new Color(0.010f, 0.015f, 0.050f, 0.55f); // Velo azul oscuro suave
 
         // Título: queda fuera del menú, arriba del todo.
-        CrearTexto(_panel.transform, "Titulo", Localizacion.T("pausa"), 64, new Vector2(0.5f, 1f), new Vector2(0f, -160f), FontStyle.Bold);
+        _titulo = CrearTexto(_panel.transform, "Titulo", Localizacion.T("pausa"), 64, new Vector2(0.5f, 1f), new Vector2(0f, -160f), FontStyle.Bold);
 
         // Pistas del mando abajo del todo: este menú manda con el stick y A.
         UiPistasBotones.Construir(_panel.transform, new[] { "BotonStick", "BotonA" }, new[] { "pista_navegar", "pista_aceptar" }, 1.45f);

@@ -47,6 +47,36 @@ public class NidoDeHuevos : MonoBehaviour
     public int semilla = 56;
 
     /// <summary>
+    /// Monta el nido con su semilla: los montones de huevos en la franja de abajo del rectángulo y
+    /// las guardianas repartidas a lo ancho, rondando sobre él y vigilándolo.
+    /// </summary>
+    void Start()
+    {
+        var azar = new System.Random(semilla);
+        for (int i = 0; prefabsHuevos != null && prefabsHuevos.Length > 0 && i < cantidadHuevos; i++)
+        {
+            // La franja de abajo es el cuarto inferior del rectángulo.
+            var pos = transform.position + new Vector3(((float)azar.NextDouble() - 0.5f) * tamano.x, ((float)azar.NextDouble() * 0.25f - 0.5f) * tamano.y, 0f);
+            var huevo = Instantiate(prefabsHuevos[azar.Next(prefabsHuevos.Length)], pos, Quaternion.identity, transform);
+            huevo.transform.localScale = Vector3.one * Mathf.Lerp(escalaHuevos.x, escalaHuevos.y, (float)azar.NextDouble());
+        }
+        for (int i = 0; prefabGuardiana != null && i < guardianas; i++)
+        {
+            var pos = transform.position + new Vector3(((i + 0.5f) / guardianas - 0.5f) * tamano.x, 0f, 0f);
+            var guardiana = Instantiate(prefabGuardiana, pos, Quaternion.identity, transform);
+            guardiana.transform.localScale = Vector3.one * escalaGuardianas;
+            var bicho = guardiana.GetComponent<BichoEstorbo>();
+            if (bicho == null) continue;
+            bicho.movimiento = BichoEstorbo.Movimiento.Ronda;
+            bicho.radioRonda = radioRonda;
+            bicho.radioGuardia = radioGuardia;
+            bicho.velocidadRebote = velocidadPersecucion;
+            // Cada una a su ritmo, como las que suelta el lanzador.
+            bicho.fase = (float)azar.NextDouble() * 6.28f;
+        }
+    }
+
+    /// <summary>
     /// These are editor gizmos only. They draw the nest rectangle and the guard radius, both
     /// centred on this object, so placement can be judged without playing.
     /// </summary>

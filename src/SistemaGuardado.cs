@@ -105,14 +105,13 @@ public static class SistemaGuardado
     public static bool NivelCompletado(string escena) => Datos.nivelesCompletados.Contains(escena);
     public static bool LuciernagaRecogida(string escena) => Datos.luciernagasRecogidas.Contains(escena);
 
-    /// <summary>Cuántas luciérnagas hay recogidas cuya clave empieza por un prefijo dado
-    /// (p. ej. "Nivel8").</summary>
+    /// <summary>Cuántas luciérnagas hay recogidas cuya clave es un prefijo dado (p. ej. "Nivel8")
+    /// o ese prefijo seguido de "#" y un id.</summary>
     public static int LuciernagasConPrefijo(string prefijo)
     {
         int n = 0;
-        // This is a plain prefix match, so "Nivel1" also counts keys that start with "Nivel10".
         foreach (string clave in Datos.luciernagasRecogidas)
-            if (clave.StartsWith(prefijo)) n++;
+            if (clave == prefijo || clave.StartsWith(prefijo + "#")) n++;
         return n;
     }
 
