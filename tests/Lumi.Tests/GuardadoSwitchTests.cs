@@ -1,0 +1,33 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+/// <summary>J9: the Switch save path, on PlayerPrefs and the save-data plug-in.</summary>
+public class GuardadoSwitchTests : IDisposable
+{
+    public GuardadoSwitchTests()
+    {
+        Prueba.Nueva();
+    }
+
+    public void Dispose()
+    {
+        SistemaGuardado.EstablecerProveedor(new AlmacenamientoJsonLocal());
+        EngineHost.Reset();
+    }
+
+    [Fact]
+    public void UnNivelCompletadoSeGuardaEnPlayerPrefsYSeVuelveACargar()
+    {
+        SistemaGuardado.EstablecerProveedor(new AlmacenamientoPlayerPrefsSwitch());
+        SistemaGuardado.MarcarNivelCompletado("Nivel3");
+        Assert.Contains("Nivel3", PlayerPrefs.GetString("lumi_guardado", ""));
+
+        // As after a restart: only what was committed is there.
+        PlayerPrefsHost.Reload();
+        SistemaGuardado.EstablecerProveedor(new AlmacenamientoPlayerPrefsSwitch());
+
+        Assert.True(SistemaGuardado.NivelCompletado("Nivel3"));
+        Assert.False(SistemaGuardado.NivelCompletado("Nivel4"));
+    }
+}
