@@ -5,13 +5,10 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Reflection;
 using UnityEngine;
 
 static class Program
 {
-    static readonly Assembly Juego = Assembly.Load("Lumi");
-
     static int Main()
     {
         EngineHost.Reset();
@@ -21,10 +18,10 @@ static class Program
         escenas.Add("Ajustes");
         EngineHost.SetBuildList(escenas.ToArray());
         foreach (string e in escenas) EngineHost.RegisterScene(e, Camara);
-        EngineHost.RegisterScene("MenuPrincipal", () => { Camara(); Objeto("EntradaJoyCon"); Objeto("HazDeLuz"); Objeto("MenuPrincipal"); });
-        EngineHost.RegisterScene("Ajustes", () => { Camara(); Objeto("EntradaJoyCon"); Objeto("AjustesMenu"); });
+        EngineHost.RegisterScene("MenuPrincipal", () => { Camara(); Objeto<EntradaJoyCon>(); Objeto<HazDeLuz>(); Objeto<MenuPrincipal>(); });
+        EngineHost.RegisterScene("Ajustes", () => { Camara(); Objeto<EntradaJoyCon>(); Objeto<AjustesMenu>(); });
 
-        EngineHost.Boot(Juego);
+        EngineHost.Boot(typeof(MenuPrincipal).Assembly);
         EngineHost.Frame();
         Pantalla();
         string linea;
@@ -55,11 +52,7 @@ static class Program
     }
 
     /// <summary>An object holding the game component of that name (placed by the editor in the real scene).</summary>
-    static void Objeto(string clase)
-    {
-        Type tipo = Juego.GetType(clase);
-        if (tipo != null) new GameObject(clase, tipo);
-    }
+    static void Objeto<T>() where T : Component => new GameObject(typeof(T).Name).AddComponent<T>();
 
     static void Pantalla()
     {

@@ -272,7 +272,7 @@ namespace UnityEngine
         public static bool QuitRequested => Application.QuitRequested;
         public static string ActiveSceneName => SceneManager.GetActiveScene().name;
 
-        /// <summary>A fresh world: every object gone, time at 0, input released, an empty active scene of that name.</summary>
+        /// <summary>A fresh world: every object gone, time scale 1, input released, an empty active scene of that name.</summary>
         public static void Reset(string sceneName = "Untitled")
         {
             Engine.Reset();

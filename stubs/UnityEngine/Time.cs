@@ -12,12 +12,13 @@ namespace UnityEngine
         public static int frameCount { get; internal set; }
         public static float realtimeSinceStartup { get; internal set; }
 
+        /// <summary>Scale and step back to their defaults; the clocks and the frame count keep running, as the
+        /// game's static fields that remember a time or a frame outlive a host reset.</summary>
         internal static void Reset()
         {
-            time = deltaTime = unscaledTime = unscaledDeltaTime = realtimeSinceStartup = 0f;
+            deltaTime = unscaledDeltaTime = 0f;
             timeScale = 1f;
             fixedDeltaTime = 0.02f;
-            frameCount = 0;
         }
     }
 }
