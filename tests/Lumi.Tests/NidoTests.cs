@@ -19,14 +19,14 @@ public class NidoTests
         return nido;
     }
 
-    static List<(string, Vector3, Vector3)> Montar(int semilla)
+    static List<(string, Vector3, float)> Montar(int semilla)
     {
         Prueba.Nueva();
         var nido = Nido(semilla);
         EngineHost.Frame();
-        var montones = new List<(string, Vector3, Vector3)>();
+        var montones = new List<(string, Vector3, float)>();
         foreach (var h in nido.GetComponentsInChildren<Transform>())
-            if (h.parent == nido.transform) montones.Add((h.name, h.position, h.localScale));
+            if (h.parent == nido.transform) montones.Add((h.name, h.position, h.localScale.x));   // the guards' wing beat pulses y only
         return montones;
     }
 
