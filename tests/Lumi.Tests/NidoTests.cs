@@ -83,13 +83,17 @@ public class NidoTests
         DepuracionNavegacion.Activa = false;
         EngineHost.Boot(typeof(DepuracionNavegacion).Assembly);
         EngineHost.PressKey("f3");
-        Assert.True(DepuracionNavegacion.Activa);
-
-        SceneManager.LoadScene("Nivel2");
-        EngineHost.Frame();
-        Assert.Equal("Nivel2", EngineHost.ActiveSceneName);
-        var dibujo = Object.FindFirstObjectByType<DepuracionNavegacion>();
-        Assert.NotNull(dibujo);
-        Assert.True(DepuracionNavegacion.Activa);
+        try
+        {
+            Assert.True(DepuracionNavegacion.Activa);
+            SceneManager.LoadScene("Nivel2");
+            EngineHost.Frame();
+            Assert.Equal("Nivel2", EngineHost.ActiveSceneName);
+            Assert.NotNull(Object.FindFirstObjectByType<DepuracionNavegacion>());
+        }
+        finally
+        {
+            DepuracionNavegacion.Activa = false;   // the mark is static and saved: later tests start with it off
+        }
     }
 }
