@@ -8,8 +8,6 @@ public class AjustesTests
     private static void Nueva(string escena)
     {
         Prueba.Nueva(escena);
-        // Olvida los datos cargados por otra prueba: la siguiente lectura viene de la carpeta nueva.
-        SistemaGuardado.EstablecerProveedor(new AlmacenamientoJsonLocal());
     }
 
     [Fact]

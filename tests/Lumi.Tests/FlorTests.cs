@@ -18,7 +18,6 @@ public class FlorTests
     public void LumiAbreLaFlorHijaLlegaALaFlorHogarYSeCargaElNivelSiguiente()
     {
         Prueba.Nueva("Nivel1");
-        SistemaGuardado.EstablecerProveedor(new AlmacenamientoJsonLocal());
         Prueba.Camara();
         Prueba.Con<EntradaJoyCon>();
         Prueba.Con<HazDeLuz>();
@@ -62,7 +61,6 @@ public class FlorTests
     public void UnEspinoVivoApagaLaFlorYLaUltimaEscenaVuelveALaCero()
     {
         Prueba.Nueva("Nivel70");
-        SistemaGuardado.EstablecerProveedor(new AlmacenamientoJsonLocal());
         // Una lista de escenas que acaba en el Nivel70.
         EngineHost.SetBuildList(Prueba.Escenas.Take(71).ToArray());
         Prueba.Camara();

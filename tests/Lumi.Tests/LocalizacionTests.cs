@@ -10,7 +10,6 @@ public class LocalizacionTests
     public void ElMenuSaleEnAlemanConLaTipografiaDeLumi()
     {
         Prueba.Nueva("MenuPrincipal");
-        SistemaGuardado.EstablecerProveedor(new AlmacenamientoJsonLocal());
         SistemaGuardado.Ajustes.idioma = 2;
         TextosAyuda.InvalidarCache();
         Prueba.Con<MenuPrincipal>();
@@ -32,7 +31,6 @@ public class LocalizacionTests
     public void LaAyudaGanaALaTablaElEspanolLlenaUnIdiomaVacioYUnaClaveDesconocidaVuelveTalCual()
     {
         Prueba.Nueva("MenuPrincipal");
-        SistemaGuardado.EstablecerProveedor(new AlmacenamientoJsonLocal());
         SistemaGuardado.Ajustes.idioma = 1;
         string tabla = Path.Combine(System.AppContext.BaseDirectory, "Resources", "textos_ayuda.json");
         Object.DestroyImmediate(Resources.Load<TextAsset>(TextosAyuda.RutaResources));   // the engine keeps what it loaded

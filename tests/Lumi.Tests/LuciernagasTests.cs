@@ -22,7 +22,6 @@ public class LuciernagasTests
     public void LumiRecogeLaLuciernagaEscondidaYAlVolverAlNivelYaNoEsta()
     {
         Prueba.Nueva("Nivel1");
-        SistemaGuardado.EstablecerProveedor(new AlmacenamientoJsonLocal());
         EngineHost.RegisterScene("Nivel1", () =>
         {
             EscenaBase();

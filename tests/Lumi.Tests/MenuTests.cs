@@ -11,7 +11,6 @@ public class MenuTests
     static void Menu(params string[] completados)
     {
         Prueba.Nueva("MenuPrincipal");
-        SistemaGuardado.EstablecerProveedor(new AlmacenamientoJsonLocal());
         foreach (string nivel in completados) SistemaGuardado.MarcarNivelCompletado(nivel);
         Prueba.Camara();
         Prueba.Con<EntradaJoyCon>();

@@ -69,7 +69,6 @@ public class NidoTests
     public void LasLuciernagasDeNivel10NoCuentanEnNivel1()
     {
         Prueba.Nueva("Nivel1");
-        SistemaGuardado.EstablecerProveedor(new AlmacenamientoJsonLocal());
         foreach (string clave in new[] { "Nivel1", "Nivel1#b", "Nivel10", "Nivel12#a" }) SistemaGuardado.MarcarLuciernaga(clave);
         Prueba.Con<ContadorLuciernagas>();
         EngineHost.Frame();

@@ -8,7 +8,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>What each test starts from: a fresh world in the given scene, an empty save folder, the game's build list.</summary>
+/// <summary>What each test starts from: a fresh world in the given scene, an empty save folder read as the save, the game's build list.</summary>
 static class Prueba
 {
     public static readonly string[] Escenas = CrearEscenas();
@@ -30,6 +30,8 @@ static class Prueba
         string carpeta = Path.Combine(Path.GetTempPath(), "lumi-tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(carpeta);
         Application.persistentDataPath = carpeta;
+        // As a new start of the game: the save is read again, from the new folder.
+        SistemaGuardado.EstablecerProveedor(new AlmacenamientoJsonLocal());
         return carpeta;
     }
 
