@@ -1,24 +1,13 @@
-using System;
 using UnityEngine;
 using Xunit;
 
 /// <summary>J9: the Switch save path, on PlayerPrefs and the save-data plug-in.</summary>
-public class GuardadoSwitchTests : IDisposable
+public class GuardadoSwitchTests
 {
-    public GuardadoSwitchTests()
-    {
-        Prueba.Nueva();
-    }
-
-    public void Dispose()
-    {
-        SistemaGuardado.EstablecerProveedor(new AlmacenamientoJsonLocal());
-        EngineHost.Reset();
-    }
-
     [Fact]
     public void UnNivelCompletadoSeGuardaEnPlayerPrefsYSeVuelveACargar()
     {
+        Prueba.Nueva();
         SistemaGuardado.EstablecerProveedor(new AlmacenamientoPlayerPrefsSwitch());
         SistemaGuardado.MarcarNivelCompletado("Nivel3");
         Assert.Contains("Nivel3", PlayerPrefs.GetString("lumi_guardado", ""));
