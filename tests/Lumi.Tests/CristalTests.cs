@@ -1,21 +1,18 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.InputSystem;
 using Xunit;
 
 /// <summary>J16: crystals and the level puzzle; and the button hints of the level list.</summary>
 public class CristalTests
 {
-    /// <summary>A crystal as a level scene holds it: its drawing, its light sensor (events serialized) and the Cristal.</summary>
+    /// <summary>A crystal as a level scene holds it: its drawing, its light sensor and the Cristal.</summary>
     static Cristal NuevoCristal(float x, int orden)
     {
         var go = new GameObject("Cristal" + orden);
         go.transform.position = new Vector3(x, 0f, 0f);
         go.AddComponent<SpriteRenderer>();
         var sensor = go.AddComponent<LightSensitive>();
-        sensor.alActivar = new UnityEvent();
-        sensor.alDesactivar = new UnityEvent();
         // Far crystal (Nivel 2): only the concentrated beam reaches this threshold.
         sensor.intensidadMinima = 0.8f;
         var cristal = go.AddComponent<Cristal>();
@@ -73,7 +70,6 @@ public class CristalTests
         var resolutor = Prueba.Con<ResolutorNivel>();
         resolutor.requiereOrden = true;
         int fallos = 0;
-        resolutor.alFallarSecuencia = new UnityEvent();
         resolutor.alFallarSecuencia.AddListener(() => fallos++);
         Cristal[] cristales = { NuevoCristal(-2f, 0), NuevoCristal(0f, 1), NuevoCristal(2f, 2) };
         EngineHost.Frame();

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.InputSystem;
 using Xunit;
 
@@ -67,8 +66,6 @@ public class DestelloTests
         var goCristal = new GameObject("Cristal");
         goCristal.transform.position = new Vector3(-6f, 0f, 0f);
         var sensor = goCristal.AddComponent<LightSensitive>();
-        sensor.alActivar = new UnityEvent();
-        sensor.alDesactivar = new UnityEvent();
         var cristal = goCristal.AddComponent<Cristal>();
         var gota = Prueba.Con<GotaDeLuz>();
         var luzGota = gota.transform.Find("Cuerpo/LuzGota").GetComponent<UnityEngine.Rendering.Universal.Light2D>();

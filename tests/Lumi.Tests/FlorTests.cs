@@ -1,6 +1,5 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.InputSystem;
 using Xunit;
 
@@ -26,7 +25,6 @@ public class FlorTests
         hija.transform.position = new Vector3(-3f, 0f, 0f);
         var hogar = new GameObject("FlorHogar").AddComponent<FlorHogar>();
         hogar.transform.position = new Vector3(3f, 0f, 0f);
-        hogar.alLlegarLumi = new UnityEvent();
         Prueba.Con<TransicionNivel>();
         Prueba.Con<CelebracionLuciernagas>();
         SistemaGuardado.MarcarLuciernaga("Nivel1");

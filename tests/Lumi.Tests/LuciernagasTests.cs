@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -56,8 +55,6 @@ public class LuciernagasTests
         var go = new GameObject("LuciernagaPerdida");
         go.transform.position = new Vector3(x, y, 0f);
         var sensor = go.AddComponent<LightSensitive>();
-        sensor.alActivar = new UnityEvent();
-        sensor.alDesactivar = new UnityEvent();
         return go.AddComponent<LuciernagaPerdida>();
     }
 

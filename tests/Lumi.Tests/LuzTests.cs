@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.InputSystem;
 using Xunit;
 
@@ -15,8 +14,6 @@ public class LuzTests
         sensor.transform.position = new Vector3(x, 0f, 0f);
         sensor.permanente = permanente;
         sensor.tiempoActivacion = 0.5f;
-        sensor.alActivar = new UnityEvent();
-        sensor.alDesactivar = new UnityEvent();
         return sensor;
     }
 

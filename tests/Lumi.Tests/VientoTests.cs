@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Events;
 using Xunit;
 
 /// <summary>
@@ -79,8 +78,6 @@ public class VientoTests
         var goCristal = new GameObject("Lente");
         goCristal.transform.position = new Vector3(0f, -1.5f, 0f);
         var sensor = goCristal.AddComponent<LightSensitive>();
-        sensor.alActivar = new UnityEvent();
-        sensor.alDesactivar = new UnityEvent();
         goCristal.AddComponent<Cristal>();
         goCristal.AddComponent<GiroPorViento>().soloDespierto = true;
 
