@@ -8,8 +8,6 @@ public class AjustesTests
     private static void Nueva(string escena)
     {
         Prueba.Nueva(escena);
-        // Olvida los datos cargados por otra prueba: la siguiente lectura viene de la carpeta nueva.
-        SistemaGuardado.EstablecerProveedor(new AlmacenamientoJsonLocal());
     }
 
     [Fact]
@@ -38,7 +36,6 @@ public class AjustesTests
     public void DesdeLaPausa_AjustesSeAbreEncima_EscapeLoCierraYLaPausaSigue()
     {
         Nueva("Nivel1");
-        AjustesMenu.UltimoCierre = -1f;     // un cierre de otra prueba no cuenta en este mundo
         MenuPausa pausa = Prueba.Con<MenuPausa>();
         EngineHost.Frame();
 
