@@ -15,7 +15,6 @@ public class EntradaTests : IDisposable
     public EntradaTests()
     {
         Prueba.Nueva();
-        SistemaGuardado.EstablecerProveedor(new AlmacenamientoJsonLocal());
         Prueba.Camara();
         _entrada = Prueba.Con<EntradaJoyCon>();
     }
@@ -117,7 +116,6 @@ public class EntradaTests : IDisposable
     public void EnLaPausaAAceptaBVuelveYElClicEligeLaOpcionBajoElPuntero()
     {
         EngineHost.RegisterScene("MenuPrincipal", () => { });
-        AjustesMenu.UltimoCierre = -1f;
         var pausa = Prueba.Con<MenuPausa>();
         var pad = InputSystemHost.ConnectGamepad();
         EngineHost.Frame();

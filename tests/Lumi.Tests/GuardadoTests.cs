@@ -7,12 +7,7 @@ public class GuardadoTests
 {
     string _archivo;
 
-    /// <summary>A fresh world and save folder; the save is read from that folder from now on.</summary>
-    void Nueva()
-    {
-        _archivo = Path.Combine(Prueba.Nueva(), "lumi_guardado.json");
-        Reiniciar();
-    }
+    void Nueva() => _archivo = Path.Combine(Prueba.Nueva(), "lumi_guardado.json");
 
     /// <summary>As after a restart of the game: the next read loads again from the same folder.</summary>
     static void Reiniciar() => SistemaGuardado.EstablecerProveedor(new AlmacenamientoJsonLocal());

@@ -13,7 +13,6 @@ public class SalidaTests
     static AjustesUsuario Nueva()
     {
         Prueba.Nueva("Untitled");
-        SistemaGuardado.EstablecerProveedor(new AlmacenamientoJsonLocal());
         return SistemaGuardado.Ajustes;
     }
 
