@@ -16,6 +16,7 @@ public class MenuPausa : MonoBehaviour
     private GameObject _panel;              // Panel visual que contiene el texto
     private Text[] _textos;                 // Un Text por cada opción
     private Text _titulo;
+    private int _idiomaPistas;              // Idioma en que se construyeron las pistas de botones
     private int _indice;                    // Opción actualmente resaltada
     private float _bloqueoNavegacion;       // Evita pasar varias opciones con un tirón del stick
     private RectTransform _botonPausa;
@@ -268,6 +269,7 @@ public class MenuPausa : MonoBehaviour
         }
 
         _titulo.text = Localizacion.T("pausa");
+        if (_idiomaPistas != SistemaGuardado.Ajustes.idioma) ConstruirPistas();
         // Resalta la opción actual y atenúa las demás
         for (int i = 0; i < _textos.Length; i++)
         {
@@ -430,8 +432,7 @@ public class MenuPausa : MonoBehaviour
         // Título: queda fuera del menú, arriba del todo.
         _titulo = CrearTexto(_panel.transform, "Titulo", Localizacion.T("pausa"), 64, new Vector2(0.5f, 1f), new Vector2(0f, -160f), FontStyle.Bold);
 
-        // Pistas del mando abajo del todo: este menú manda con el stick y A.
-        UiPistasBotones.Construir(_panel.transform, new[] { "BotonStick", "BotonA" }, new[] { "pista_navegar", "pista_aceptar" }, 1.45f);
+        ConstruirPistas();
 
         // Opciones apiladas en el centro, de arriba abajo
         _textos = new Text[_opciones.Length];
@@ -440,6 +441,14 @@ public class MenuPausa : MonoBehaviour
             // The 85-unit step gives y = 110, 25, -60, -145, -230 for the five options.
             _textos[i] = CrearTexto(_panel.transform, "Opcion_" + i, _opciones[i], 42, new Vector2(0.5f, 0.5f), new Vector2(0f, 110f - i * 85f), FontStyle.Normal);
         }
+    }
+
+    /// <summary>Pistas del mando abajo del todo: este menú manda con el stick y A. Se rehacen en su
+    /// sitio si el idioma cambia en Ajustes con el menú abierto.</summary>
+    private void ConstruirPistas()
+    {
+        _idiomaPistas = SistemaGuardado.Ajustes.idioma;
+        UiPistasBotones.Construir(_panel.transform, new[] { "BotonStick", "BotonA" }, new[] { "pista_navegar", "pista_aceptar" }, 1.45f);
     }
 
     /// <summary>Crea un objeto de texto (Text) centrado en su ancla para los menús de pausa.</summary>

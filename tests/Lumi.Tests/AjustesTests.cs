@@ -46,13 +46,17 @@ public class AjustesTests
         Assert.True(EntradaJoyCon.Bloqueada);
         Assert.Contains("Language:  English", EngineHost.VisibleTexts());
         Assert.DoesNotContain("Continue", EngineHost.VisibleTexts());
+        for (int i = 0; i < 6; i++) EngineHost.PressKey("downArrow");  // "idioma"
+        EngineHost.PressKey("rightArrow");                              // alemán
 
         EngineHost.PressKey("escape");
         EngineHost.Run(0.5f);
         Assert.False(AjustesMenu.OverlayActivo);
         Assert.False(EntradaJoyCon.Bloqueada);
         Assert.True(pausa.Pausado);
-        Assert.Contains("Continue", EngineHost.VisibleTexts());
-        Assert.DoesNotContain("Language:  English", EngineHost.VisibleTexts());
+        // El menú de pausa sigue, ya en alemán: opciones y pistas de botones.
+        Assert.Contains("Weiter", EngineHost.VisibleTexts());
+        Assert.Contains("Navigieren", EngineHost.VisibleTexts());
+        Assert.DoesNotContain("Navigate", EngineHost.VisibleTexts());
     }
 }
