@@ -118,8 +118,6 @@ namespace UnityEngine
 
         /// <summary>Nothing to upload: the pixels are already kept.</summary>
         public void Apply() { }
-
-        internal Color GetPixel(int x, int y) => Pixels[y * Width + x];
     }
 
     /// <summary>A render target: its size and settings only.</summary>
@@ -417,8 +415,6 @@ namespace UnityEngine
             int n = Math.Min(positions.Length, this.positions.Length);
             Array.Copy(positions, this.positions, n);
         }
-
-        internal Vector3 GetPosition(int index) => positions[index];
 
         internal override bool TryLocalBounds(out Bounds local, out bool world)
         {

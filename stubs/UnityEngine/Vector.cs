@@ -7,7 +7,6 @@ namespace UnityEngine
     public struct Vector2 : IEquatable<Vector2>
     {
         internal const float kEpsilon = 1E-05f;
-        internal const float kEpsilonNormalSqrt = 1E-15f;
 
         public float x;
         public float y;
