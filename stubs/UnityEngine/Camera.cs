@@ -6,8 +6,6 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        const float ScreenWidth = 1920f;
-        const float ScreenHeight = 1080f;
 
         /// <summary>The first enabled camera, active in the hierarchy, whose GameObject is tagged "MainCamera".</summary>
         public static Camera main
@@ -29,7 +27,7 @@ namespace UnityEngine
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
-        public float aspect { get; set; } = ScreenWidth / ScreenHeight;
+        public float aspect { get; set; } = (float)Screen.width / Screen.height;
         public Color backgroundColor { get; set; } = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0.019607844f);
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public RenderTexture targetTexture { get; set; }
@@ -61,12 +59,12 @@ namespace UnityEngine
         public Vector3 WorldToScreenPoint(Vector3 position)
         {
             Vector3 v = WorldToViewportPoint(position);
-            return new Vector3(v.x * ScreenWidth, v.y * ScreenHeight, v.z);
+            return new Vector3(v.x * Screen.width, v.y * Screen.height, v.z);
         }
 
         public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
 
         public Vector3 ScreenToViewportPoint(Vector3 position)
-            => new Vector3(position.x / ScreenWidth, position.y / ScreenHeight, position.z);
+            => new Vector3(position.x / Screen.width, position.y / Screen.height, position.z);
     }
 }

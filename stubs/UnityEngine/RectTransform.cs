@@ -12,64 +12,28 @@ namespace UnityEngine
     /// </summary>
     public sealed class RectTransform : Transform
     {
-        internal const float ScreenWidth = 1920f;
-        internal const float ScreenHeight = 1080f;
 
-        private Vector2 _anchorMin = new Vector2(0.5f, 0.5f);
-        private Vector2 _anchorMax = new Vector2(0.5f, 0.5f);
-        private Vector2 _pivot = new Vector2(0.5f, 0.5f);
-        private Vector2 _sizeDelta = new Vector2(100f, 100f);
-        private Vector2 _anchoredPosition = new Vector2(0f, 0f);
-
-        public RectTransform()
-        {
-        }
-
-        public Vector2 anchorMin
-        {
-            get { return _anchorMin; }
-            set { _anchorMin = value; }
-        }
-
-        public Vector2 anchorMax
-        {
-            get { return _anchorMax; }
-            set { _anchorMax = value; }
-        }
-
-        public Vector2 pivot
-        {
-            get { return _pivot; }
-            set { _pivot = value; }
-        }
-
-        public Vector2 sizeDelta
-        {
-            get { return _sizeDelta; }
-            set { _sizeDelta = value; }
-        }
-
-        public Vector2 anchoredPosition
-        {
-            get { return _anchoredPosition; }
-            set { _anchoredPosition = value; }
-        }
+        public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
+        public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
+        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
+        public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
+        public Vector2 anchoredPosition { get; set; }
 
         public Vector2 offsetMin
         {
             get
             {
-                return new Vector2(_anchoredPosition.x - _sizeDelta.x * _pivot.x,
-                                   _anchoredPosition.y - _sizeDelta.y * _pivot.y);
+                return new Vector2(anchoredPosition.x - sizeDelta.x * pivot.x,
+                                   anchoredPosition.y - sizeDelta.y * pivot.y);
             }
             set
             {
                 Vector2 current = offsetMin;
                 float dx = value.x - current.x;
                 float dy = value.y - current.y;
-                _sizeDelta = new Vector2(_sizeDelta.x - dx, _sizeDelta.y - dy);
-                _anchoredPosition = new Vector2(_anchoredPosition.x + dx * (1f - _pivot.x),
-                                                _anchoredPosition.y + dy * (1f - _pivot.y));
+                sizeDelta = new Vector2(sizeDelta.x - dx, sizeDelta.y - dy);
+                anchoredPosition = new Vector2(anchoredPosition.x + dx * (1f - pivot.x),
+                                                anchoredPosition.y + dy * (1f - pivot.y));
             }
         }
 
@@ -77,17 +41,17 @@ namespace UnityEngine
         {
             get
             {
-                return new Vector2(_anchoredPosition.x + _sizeDelta.x * (1f - _pivot.x),
-                                   _anchoredPosition.y + _sizeDelta.y * (1f - _pivot.y));
+                return new Vector2(anchoredPosition.x + sizeDelta.x * (1f - pivot.x),
+                                   anchoredPosition.y + sizeDelta.y * (1f - pivot.y));
             }
             set
             {
                 Vector2 current = offsetMax;
                 float dx = value.x - current.x;
                 float dy = value.y - current.y;
-                _sizeDelta = new Vector2(_sizeDelta.x + dx, _sizeDelta.y + dy);
-                _anchoredPosition = new Vector2(_anchoredPosition.x + dx * _pivot.x,
-                                                _anchoredPosition.y + dy * _pivot.y);
+                sizeDelta = new Vector2(sizeDelta.x + dx, sizeDelta.y + dy);
+                anchoredPosition = new Vector2(anchoredPosition.x + dx * pivot.x,
+                                                anchoredPosition.y + dy * pivot.y);
             }
         }
 
@@ -97,7 +61,7 @@ namespace UnityEngine
             get
             {
                 Vector2 size = Size();
-                return new Rect(-_pivot.x * size.x, -_pivot.y * size.y, size.x, size.y);
+                return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
             }
         }
 
@@ -111,16 +75,16 @@ namespace UnityEngine
             {
                 Vector3 stored = base.localPosition;
                 if (ScreenCanvas() != null)
-                    return new Vector3(ScreenWidth * 0.5f, ScreenHeight * 0.5f, 0f);
+                    return new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f);
                 Vector2 reference = AnchorReference();
-                return new Vector3(reference.x + _anchoredPosition.x, reference.y + _anchoredPosition.y, stored.z);
+                return new Vector3(reference.x + anchoredPosition.x, reference.y + anchoredPosition.y, stored.z);
             }
             set
             {
                 base.localPosition = value;
                 if (ScreenCanvas() != null) return;
                 Vector2 reference = AnchorReference();
-                _anchoredPosition = new Vector2(value.x - reference.x, value.y - reference.y);
+                anchoredPosition = new Vector2(value.x - reference.x, value.y - reference.y);
             }
         }
 
@@ -143,12 +107,12 @@ namespace UnityEngine
             {
                 float scale = canvas.ScaleFactor;
                 if (scale <= 0f) scale = 1f;
-                return new Vector2(ScreenWidth / scale, ScreenHeight / scale);
+                return new Vector2(Screen.width / scale, Screen.height / scale);
             }
             RectTransform p = parent as RectTransform;
             Vector2 parentSize = p != null ? p.Size() : new Vector2(0f, 0f);
-            return new Vector2(parentSize.x * (_anchorMax.x - _anchorMin.x) + _sizeDelta.x,
-                               parentSize.y * (_anchorMax.y - _anchorMin.y) + _sizeDelta.y);
+            return new Vector2(parentSize.x * (anchorMax.x - anchorMin.x) + sizeDelta.x,
+                               parentSize.y * (anchorMax.y - anchorMin.y) + sizeDelta.y);
         }
 
         /// <summary>
@@ -160,10 +124,10 @@ namespace UnityEngine
             RectTransform p = parent as RectTransform;
             if (p == null) return new Vector2(0f, 0f);
             Vector2 size = p.Size();
-            float minX = -p._pivot.x * size.x;
-            float minY = -p._pivot.y * size.y;
-            float ax = _anchorMin.x + (_anchorMax.x - _anchorMin.x) * _pivot.x;
-            float ay = _anchorMin.y + (_anchorMax.y - _anchorMin.y) * _pivot.y;
+            float minX = -p.pivot.x * size.x;
+            float minY = -p.pivot.y * size.y;
+            float ax = anchorMin.x + (anchorMax.x - anchorMin.x) * pivot.x;
+            float ay = anchorMin.y + (anchorMax.y - anchorMin.y) * pivot.y;
             return new Vector2(minX + size.x * ax, minY + size.y * ay);
         }
 
@@ -171,8 +135,8 @@ namespace UnityEngine
         internal Vector3[] WorldCorners()
         {
             Vector2 size = Size();
-            float x0 = -_pivot.x * size.x;
-            float y0 = -_pivot.y * size.y;
+            float x0 = -pivot.x * size.x;
+            float y0 = -pivot.y * size.y;
             float x1 = x0 + size.x;
             float y1 = y0 + size.y;
             return new Vector3[]

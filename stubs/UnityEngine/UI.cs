@@ -81,8 +81,8 @@ namespace UnityEngine.UI
             if (uiScaleMode != ScaleMode.ScaleWithScreenSize) return 1f;
             Vector2 reference = referenceResolution;
             if (reference.x <= 0f || reference.y <= 0f) return 1f;
-            double logWidth = Math.Log(RectTransform.ScreenWidth / reference.x, 2.0);
-            double logHeight = Math.Log(RectTransform.ScreenHeight / reference.y, 2.0);
+            double logWidth = Math.Log(Screen.width / reference.x, 2.0);
+            double logHeight = Math.Log(Screen.height / reference.y, 2.0);
             double blended = logWidth + (logHeight - logWidth) * matchWidthOrHeight;
             return (float)Math.Pow(2.0, blended);
         }
