@@ -6,7 +6,6 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-
         /// <summary>The first enabled camera, active in the hierarchy, whose GameObject is tagged "MainCamera".</summary>
         public static Camera main
         {
