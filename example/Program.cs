@@ -24,6 +24,8 @@ static class Program
         foreach (string e in escenas) EngineHost.RegisterScene(e, Camara);
         EngineHost.RegisterScene("MenuPrincipal", () => { Camara(); Objeto<EntradaJoyCon>(); Objeto<HazDeLuz>(); Objeto<MenuPrincipal>(); });
         EngineHost.RegisterScene("Ajustes", () => { Camara(); Objeto<EntradaJoyCon>(); Objeto<AjustesMenu>(); });
+        // What every level holds; the level's own layout (crystals, flowers, bugs) is not written.
+        for (int i = 1; i <= 70; i++) EngineHost.RegisterScene("Nivel" + i, () => { Camara(); Objeto<EntradaJoyCon>(); Objeto<HazDeLuz>(); new GameObject("Lumi").AddComponent<ComportamientoLumi>(); Objeto<MenuPausa>(); Objeto<AyudaContextual>(); });
 
         EngineHost.Boot(typeof(MenuPrincipal).Assembly);
         EngineHost.Frame();
@@ -47,12 +49,13 @@ static class Program
         return 0;
     }
 
-    /// <summary>The main orthographic camera that every scene holds.</summary>
+    /// <summary>The main orthographic camera that every scene holds, with URP's camera data.</summary>
     static void Camara()
     {
         var go = new GameObject("Main Camera") { tag = "MainCamera" };
         go.transform.position = new Vector3(0f, 0f, -10f);
         go.AddComponent<Camera>().orthographic = true;
+        go.AddComponent<UnityEngine.Rendering.Universal.UniversalAdditionalCameraData>();
     }
 
     /// <summary>An object holding the game component of that name (placed by the editor in the real scene).</summary>
