@@ -6,9 +6,9 @@ namespace UnityEngine
     /// <summary>
     /// The UI rectangle. Layout as in Unity: a child's rect size = parent rect size * (anchorMax - anchorMin)
     /// + sizeDelta; its pivot sits, in the parent's local space, at parentRect.min + parentRect.size *
-    /// Lerp(anchorMin, anchorMax, pivot) + anchoredPosition. A root RectTransform holding a screen-space
-    /// Canvas covers the screen (1920x1080 divided by the canvas scale factor) with its pivot at the screen
-    /// centre, so a UI element's world position is its screen position.
+    /// Lerp(anchorMin, anchorMax, pivot) + anchoredPosition. A RectTransform holding a root screen-space
+    /// Canvas (no Canvas above it) covers the screen (1920x1080 divided by the canvas scale factor) with its
+    /// pivot at the screen centre, so a UI element's world position is its screen position.
     /// </summary>
     public sealed class RectTransform : Transform
     {
@@ -67,7 +67,7 @@ namespace UnityEngine
 
         /// <summary>
         /// With a RectTransform parent, x and y come from the layout and z is the stored value; the setter
-        /// moves anchoredPosition to match. A root screen-space canvas sits at the screen centre.
+        /// moves anchoredPosition to match. A root screen-space canvas sits at the screen centre, under any parent.
         /// </summary>
         public override Vector3 localPosition
         {
@@ -75,7 +75,10 @@ namespace UnityEngine
             {
                 Vector3 stored = base.localPosition;
                 if (ScreenCanvas() != null)
-                    return new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f);
+                {
+                    Vector3 centre = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f);
+                    return parent != null ? parent.InverseTransformPoint(centre) : centre;
+                }
                 Vector2 reference = AnchorReference();
                 return new Vector3(reference.x + anchoredPosition.x, reference.y + anchoredPosition.y, stored.z);
             }
@@ -88,12 +91,17 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>The canvas that drives this root transform to cover the screen, or null.</summary>
+        /// <summary>
+        /// The root screen-space canvas on this transform, which covers the screen wherever its object
+        /// hangs, or null. A canvas with another Canvas among its ancestors is nested, not a root.
+        /// </summary>
         internal Canvas ScreenCanvas()
         {
-            if (parent != null || gameObject == null) return null;
+            if (gameObject == null) return null;
             Canvas canvas = GetComponent<Canvas>();
             if (canvas == null) return null;
+            for (Transform p = parent; p != null; p = p.parent)
+                if (p.GetComponent<Canvas>() != null) return null;
             if (canvas.renderMode == RenderMode.ScreenSpaceOverlay || canvas.renderMode == RenderMode.ScreenSpaceCamera)
                 return canvas;
             return null;

@@ -1,9 +1,7 @@
 using System;
-using System.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.Controls;
-using UnityEngine.UI;
 using Xunit;
 
 /// <summary>J12: EntradaJoyCon with mouse and keyboard, with a gamepad and with the video pilot; the pause
@@ -131,10 +129,10 @@ public class EntradaTests : IDisposable
         Pulsar(pad.buttonSouth);        // and B closes the pause
         Assert.False(pausa.Pausado);
 
-        // A click on "Menú principal", the fifth option, takes it at once.
+        // A click on "Menú principal", the fifth option, takes it at once: on the 1920x1080 screen it
+        // sits at the centre, 110 - 4 x 85 above the middle.
         Pulsar(pad.startButton);
-        Text opcion = pausa.GetComponentsInChildren<Text>().First(t => t.text == Localizacion.T("menu_principal"));
-        Mouse.current.position.SetValue((Vector2)opcion.rectTransform.position);
+        Mouse.current.position.SetValue(new Vector2(960f, 540f + 110f - 4 * 85f));
         Pulsar(Mouse.current.leftButton);
         Assert.Equal("MenuPrincipal", EngineHost.ActiveSceneName);
         Assert.Equal(1f, Time.timeScale);
