@@ -1,127 +1,40 @@
 // Stand-in for the Unity engine: Rect, Bounds, Matrix4x4, RectOffset and LayerMask.
-using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
-    public struct Rect : IEquatable<Rect>
+    public struct Rect
     {
-        private float _xMin;
-        private float _yMin;
-        private float _width;
-        private float _height;
-
         public Rect(float x, float y, float width, float height)
         {
-            _xMin = x;
-            _yMin = y;
-            _width = width;
-            _height = height;
+            position = new Vector2(x, y);
+            size = new Vector2(width, height);
         }
 
-        public float width
-        {
-            get => _width;
-            set => _width = value;
-        }
-
-        public float height
-        {
-            get => _height;
-            set => _height = value;
-        }
-
-        public Vector2 position
-        {
-            get => new Vector2(_xMin, _yMin);
-            set
-            {
-                _xMin = value.x;
-                _yMin = value.y;
-            }
-        }
-
-        public Vector2 size
-        {
-            get => new Vector2(_width, _height);
-            set
-            {
-                _width = value.x;
-                _height = value.y;
-            }
-        }
-
-        public bool Equals(Rect other) => _xMin.Equals(other._xMin) && _yMin.Equals(other._yMin)
-                                          && _width.Equals(other._width) && _height.Equals(other._height);
-        public override bool Equals(object other) => other is Rect r && Equals(r);
-        public override int GetHashCode() => _xMin.GetHashCode() ^ (_width.GetHashCode() << 2) ^ (_yMin.GetHashCode() >> 2) ^ (_height.GetHashCode() >> 1);
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})",
-                                 _xMin, _yMin, _width, _height);
-        }
+        public Vector2 position { get; set; }
+        public Vector2 size { get; set; }
+        public float width => size.x;
+        public float height => size.y;
     }
 
-    public struct Bounds : IEquatable<Bounds>
+    public struct Bounds
     {
-        private Vector3 _center;
-        private Vector3 _extents;
-
         public Bounds(Vector3 center, Vector3 size)
         {
-            _center = center;
-            _extents = size * 0.5f;
+            this.center = center;
+            extents = size * 0.5f;
         }
 
-        public Vector3 center
-        {
-            get => _center;
-            set => _center = value;
-        }
+        public Vector3 center { get; set; }
 
         /// <summary>Half the size.</summary>
-        public Vector3 extents
-        {
-            get => _extents;
-            set => _extents = value;
-        }
+        public Vector3 extents { get; set; }
 
-        public Vector3 size
-        {
-            get => _extents * 2f;
-            set => _extents = value * 0.5f;
-        }
-
-        public Vector3 min
-        {
-            get => _center - _extents;
-            set => SetMinMax(value, max);
-        }
-
-        public Vector3 max
-        {
-            get => _center + _extents;
-            set => SetMinMax(min, value);
-        }
-
-        private void SetMinMax(Vector3 lo, Vector3 hi)
-        {
-            _extents = (hi - lo) * 0.5f;
-            _center = lo + _extents;
-        }
-
-        public bool Equals(Bounds other) => _center.Equals(other._center) && _extents.Equals(other._extents);
-        public override bool Equals(object other) => other is Bounds b && Equals(b);
-        public override int GetHashCode() => _center.GetHashCode() ^ (_extents.GetHashCode() << 2);
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "Center: {0}, Extents: {1}", _center, _extents);
-        }
+        public Vector3 size => extents * 2f;
+        public Vector3 min => center - extents;
+        public Vector3 max => center + extents;
     }
 
-    public struct Matrix4x4 : IEquatable<Matrix4x4>
+    public struct Matrix4x4
     {
         // Row r, column c; points are columns, so the translation sits in column 3.
         internal float m00, m01, m02, m03;
@@ -142,18 +55,6 @@ namespace UnityEngine
             m.m30 = 0f; m.m31 = 0f; m.m32 = 0f; m.m33 = 1f;
             return m;
         }
-
-        public bool Equals(Matrix4x4 o)
-        {
-            return m00.Equals(o.m00) && m01.Equals(o.m01) && m02.Equals(o.m02) && m03.Equals(o.m03)
-                && m10.Equals(o.m10) && m11.Equals(o.m11) && m12.Equals(o.m12) && m13.Equals(o.m13)
-                && m20.Equals(o.m20) && m21.Equals(o.m21) && m22.Equals(o.m22) && m23.Equals(o.m23)
-                && m30.Equals(o.m30) && m31.Equals(o.m31) && m32.Equals(o.m32) && m33.Equals(o.m33);
-        }
-
-        public override bool Equals(object other) => other is Matrix4x4 m && Equals(m);
-        public override int GetHashCode() => HashCode.Combine(HashCode.Combine(m00, m01, m02, m03, m10, m11, m12, m13),
-                                                              HashCode.Combine(m20, m21, m22, m23, m30, m31, m32, m33));
     }
 
     public class RectOffset
@@ -169,11 +70,6 @@ namespace UnityEngine
             this.right = right;
             this.top = top;
             this.bottom = bottom;
-        }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "RectOffset (l:{0} r:{1} t:{2} b:{3})", left, right, top, bottom);
         }
     }
 
