@@ -1281,7 +1281,7 @@ public class BichoEstorbo : MonoBehaviour
             // Straight-line movers face along their heading. The others face by the sign of their
             // x velocity.
             if (movimiento == Movimiento.Rebote || movimiento == Movimiento.Recto || movimiento == Movimiento.Persecucion) dxDibujo = _rumbo.x;
-            else if (movimiento == Movimiento.Ronda) dxDibujo = -Mathf.Cos(t); // tangente al círculo
+            else if (movimiento == Movimiento.Ronda) dxDibujo = -Mathf.Sin(t); // tangente al círculo
             else dxDibujo = Mathf.Cos(t) * recorrido.x;
             if (Mathf.Abs(dxDibujo) > 0.01f) _sprite.flipX = dxDibujo < 0f;
         }

@@ -44,6 +44,8 @@ public class CogibleConViento : MonoBehaviour
     void OnDisable()
     {
         Instancias.Remove(this);
+        // Held or falling, its gravity is the grab's or the fall's: the saved one comes back.
+        if (Cogido || Cayendo) _rb.gravityScale = _gravedadOriginal;
         Cogido = false;
         Cayendo = false;
     }

@@ -61,9 +61,10 @@ public class CoreografiaFinal : MonoBehaviour
         {
             var vivos = new System.Collections.Generic.List<Cristal>(res.CristalesEnOrden());
             // Sorted by x, left to right, so the pulses travel along the route whatever order
-            // CristalesEnOrden returns. Every entry waits cadenciaCascada even if null, so 10
-            // crystals take 4.5 s.
-            vivos.Sort((a, b) => a.transform.position.x.CompareTo(b.transform.position.x));
+            // CristalesEnOrden returns; null or destroyed entries go last. Every entry waits
+            // cadenciaCascada even if null, so 10 crystals take 4.5 s.
+            vivos.Sort((a, b) => a == null || b == null ? (a == null).CompareTo(b == null)
+                                                        : a.transform.position.x.CompareTo(b.transform.position.x));
             foreach (var c in vivos)
             {
                 if (c != null)

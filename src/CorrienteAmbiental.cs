@@ -39,7 +39,9 @@ public class CorrienteAmbiental : MonoBehaviour
         {
             if (hoja == null) continue;
             var rb = hoja.GetComponent<Rigidbody2D>();
-            if (rb != null) rb.AddForce(fuerza);
+            // Weighted by the frame's share of a physics step, so each step gets the same push
+            // whatever the frame rate.
+            if (rb != null) rb.AddForce(fuerza * (Time.deltaTime / Time.fixedDeltaTime));
         }
 
         MoverMotas(fuerza);

@@ -81,7 +81,9 @@ public class CristalFijo : MonoBehaviour
             float escalaX = anchoZocalo / ancho / pX;
             // The generated stone is flattened to 62% of its width.
             hijo.localScale = new Vector3(escalaX, conDibujo ? escalaX : escalaX * 0.62f, 1f);
-            hijo.localPosition = new Vector3(0f, -bajadaZocalo / pX, 0.01f);
+            // The drop is turned back by the crystal's world rotation, so the socket sits straight
+            // below it in the world.
+            hijo.localPosition = Quaternion.Inverse(transform.rotation) * new Vector3(0f, -bajadaZocalo / pX, 0.01f);
             // Cancels the crystal's world rotation, so the socket always sits level.
             hijo.localRotation = Quaternion.Inverse(transform.rotation);
         }

@@ -91,6 +91,8 @@ public class GaleriaProcedural : MonoBehaviour
         h = h * 31 + subdivisiones;
         h = h * 31 + anchura.GetHashCode();
         h = h * 31 + transform.position.GetHashCode();
+        h = h * 31 + transform.rotation.GetHashCode();
+        h = h * 31 + transform.lossyScale.GetHashCode();
         for (int i = 0; i < nodos.Count; i++)
         {
             h = h * 31 + nodos[i].posicion.GetHashCode();

@@ -26,6 +26,7 @@ public class IntroHistoria : MonoBehaviour
     private const string ArchivoFinal = "FinalMovie_narrador.mp4";
     private const string TablaFinal = "Final/FinalMovie_subtitulos";
     private static bool _siguienteEsFinal;
+    private static System.Action _siguienteAlTerminar;
     private bool _esFinal;
 
     public static bool HayPeliculaFinal =>
@@ -49,10 +50,11 @@ public class IntroHistoria : MonoBehaviour
     {
         if (Instancia != null) return;
         var obj = new GameObject("IntroHistoria");
-        // Awake runs inside AddComponent, before this assignment. So anything Awake needs has to
-        // be set beforehand, which is why the final-movie request travels in a static flag. The
-        // callback can be assigned afterwards because only Terminar reads it.
-        obj.AddComponent<IntroHistoria>()._alTerminar = alTerminar;
+        // Awake runs inside AddComponent, and the ending with no movie closes right there. So
+        // anything Awake needs has to be set beforehand, which is why the final-movie request and
+        // the callback travel in static fields.
+        _siguienteAlTerminar = alTerminar;
+        obj.AddComponent<IntroHistoria>();
     }
 
     private bool _estiloPelicula;
@@ -72,10 +74,12 @@ public class IntroHistoria : MonoBehaviour
     private void Awake()
     {
         Instancia = this;
-        // Consume and clear the static flag, so a later Mostrar opens the intro and not the ending
-        // again.
+        // Consume and clear the static fields, so a later Mostrar opens the intro and not the
+        // ending again, and does not call this callback.
         _esFinal = _siguienteEsFinal;
         _siguienteEsFinal = false;
+        _alTerminar = _siguienteAlTerminar;
+        _siguienteAlTerminar = null;
         // el final va siempre en estilo película; la intro, solo si está la
         // película narrada
         _estiloPelicula = _esFinal || File.Exists(Path.Combine(Application.streamingAssetsPath, ArchivoNarrado));

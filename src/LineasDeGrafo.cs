@@ -37,6 +37,8 @@ public class LineasDeGrafo : MonoBehaviour
         // Resizing the arrays drops all progress, so every segment redraws from 0.
         if (_progreso == null || _progreso.Length != n)
         {
+            // The old strokes go with the old arrays.
+            if (_lineas != null) foreach (var l in _lineas) if (l != null) Destroy(l.gameObject);
             _progreso = new float[n];
             _lineas = new SpriteRenderer[n];
         }

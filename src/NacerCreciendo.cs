@@ -49,7 +49,10 @@ public class NacerCreciendo : MonoBehaviour
     {
         transform.localScale = _escalaFinal * 0.05f;
 
-        // Luz puntual hija, en el mismo sitio: se crea y se destruye sola.
+        // Luz puntual hija, en el mismo sitio: se crea y se destruye sola. La de un crecimiento
+        // cortado al desactivarse se quita antes.
+        var previa = transform.Find("LuzNacer");
+        if (previa != null) Destroy(previa.gameObject);
         var go = new GameObject("LuzNacer");
         go.transform.SetParent(transform, false);
         var luz = go.AddComponent<Light2D>();

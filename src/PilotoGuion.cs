@@ -79,13 +79,17 @@ public class PilotoGuion : MonoBehaviour
         var lumi = FindFirstObjectByType<ComportamientoLumi>();
         if (lumi != null)
         {
+            // Scales Lumi's fields in place, once per Lumi, so starting the take again does not
+            // compound them.
+            bool nueva = _lumi != lumi.transform;
             _lumi = lumi.transform;
             // The light starts on Lumi, so the first step's movement begins there.
             _luz = (Vector2)_lumi.position;
-            // Scales Lumi's fields in place. Calling Arrancar twice with a multiplier of 2 leaves
-            // them 4 times the original.
-            lumi.velocidadMaxima *= multiplicadorLumi;
-            lumi.aceleracion *= multiplicadorLumi;
+            if (nueva)
+            {
+                lumi.velocidadMaxima *= multiplicadorLumi;
+                lumi.aceleracion *= multiplicadorLumi;
+            }
         }
         // Runs after _lumi is set so the camera can be placed on Lumi at once.
         if (camaraVertical) PrepararCamara();

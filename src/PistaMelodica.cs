@@ -33,9 +33,10 @@ public class PistaMelodica : MonoBehaviour
     {
         yield return new WaitForSeconds(esperaInicial);
         var notas = new List<Cristal>(_puzzle.cristales);
-        // Sorted by indiceOrden rather than array order so the hint plays the solution sequence.
-        // Only the copy is sorted.
-        notas.Sort((a, b) => a.indiceOrden.CompareTo(b.indiceOrden));
+        // Sorted by indiceOrden rather than array order so the hint plays the solution sequence;
+        // empty slots go last. Only the copy is sorted.
+        notas.Sort((a, b) => a == null || b == null ? (a == null).CompareTo(b == null)
+                                                    : a.indiceOrden.CompareTo(b.indiceOrden));
         while (!_puzzle.Completado)
         {
             foreach (var c in notas)

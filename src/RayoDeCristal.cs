@@ -113,6 +113,9 @@ public class RayoDeCristal : MonoBehaviour
         _hayImpacto = false;
         foreach (var sr in _trazos) if (sr != null) sr.enabled = false;
         foreach (var sr in _puntos) if (sr != null) sr.enabled = false;
+        // The sparks hang from a root of their own, so they are put out too; their slots are
+        // free again for the next hit.
+        foreach (var c in _chispas) if (c.t != null) c.t.gameObject.SetActive(false);
     }
 
     void Awake()

@@ -36,6 +36,9 @@ public class TaponRompible : MonoBehaviour
 
     private Obstaculo _obstaculo;
     private SpriteRenderer _sprite;
+    // Sacudidas en marcha y dónde estaba el tapón antes de la primera.
+    private int _temblores;
+    private Vector3 _reposo;
 
     public int GolpesRestantes { get; private set; }
     public bool Roto { get; private set; }
@@ -120,7 +123,10 @@ public class TaponRompible : MonoBehaviour
     // Sacudida corta para el que todavía aguanta (varios golpes).
     private System.Collections.IEnumerator Temblor()
     {
-        Vector3 origen = transform.position;
+        // A shake that starts during another keeps the first one's resting place, so the plug ends
+        // where it was and the offsets never add up.
+        if (_temblores++ == 0) _reposo = transform.position;
+        Vector3 origen = _reposo;
         float t = 0f;
         while (t < 0.35f)
         {
@@ -131,6 +137,7 @@ public class TaponRompible : MonoBehaviour
             yield return null;
         }
         transform.position = origen;
+        _temblores--;
     }
 
     private void OnDrawGizmosSelected()

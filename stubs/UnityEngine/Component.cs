@@ -13,7 +13,8 @@ namespace UnityEngine
         internal void Attach(GameObject go) => owner = go;
 
         public GameObject gameObject => owner;
-        public Transform transform => owner?.transform;
+        /// <summary>Its GameObject's transform. Read on a destroyed component it throws, as in the engine.</summary>
+        public Transform transform => IsDestroyed ? throw new InvalidOperationException("The object of type " + GetType().Name + " has been destroyed.") : owner?.transform;
         public override string name { get => owner != null ? owner.name : base.name; set { if (owner != null) owner.name = value; else base.name = value; } }
 
         public bool CompareTag(string tag) => owner.CompareTag(tag);

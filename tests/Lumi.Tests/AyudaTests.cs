@@ -126,4 +126,16 @@ public class AyudaTests
             TextosAyuda.InvalidarCache();
         }
     }
+
+    [Fact]
+    public void ElFinalSinSuPeliculaSeCierraYAvisa()
+    {
+        Prueba.Nueva("Nivel70");
+        bool avisado = false;
+        // The ending has no slides: with no movie it closes at once, and its callback still runs.
+        IntroHistoria.MostrarFinal(() => avisado = true);
+        EngineHost.Frame();
+        Assert.True(avisado);
+        Assert.False(IntroHistoria.Abierta);
+    }
 }

@@ -51,6 +51,25 @@ public class BichosTests
     }
 
     [Fact]
+    public void ElBichoDeRondaMiraHaciaDondeVa()
+    {
+        Prueba.Nueva("Nivel1");
+        var bicho = new GameObject("Bicho", typeof(SpriteRenderer)).AddComponent<BichoEstorbo>();
+        bicho.movimiento = BichoEstorbo.Movimiento.Ronda;
+        var sprite = bicho.GetComponent<SpriteRenderer>();
+
+        // A 1,2 rad/s, de 1,5 a 2,5 s la vuelta va de arriba a la izquierda: x baja y mira a la izquierda.
+        EngineHost.Run(1.5f);
+        for (int i = 0; i < 60; i++)
+        {
+            float x = bicho.transform.position.x;
+            EngineHost.Frame();
+            Assert.True(bicho.transform.position.x < x);
+            Assert.True(sprite.flipX);
+        }
+    }
+
+    [Fact]
     public void ElJefeClavaLaCamaraPierdeLaCorazaBajoElRayoYArdeConLosDestellos()
     {
         Prueba.Nueva("Nivel58");

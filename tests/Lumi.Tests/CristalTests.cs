@@ -121,4 +121,19 @@ public class CristalTests
         Assert.Single(textos, Localizacion.T("pista_aceptar"));
         Assert.DoesNotContain(antes, textos);
     }
+
+    [Fact]
+    public void ElZocaloDeUnCristalFijoGiradoQuedaDebajo()
+    {
+        Prueba.Nueva();
+        var go = new GameObject("Fijo");
+        go.transform.position = new Vector3(2f, 1f, 0f);
+        go.transform.rotation = Quaternion.Euler(0f, 0f, 90f);
+        go.AddComponent<CristalFijo>();
+
+        // bajadaZocalo is 0.55 world units: straight below the crystal, turned or not.
+        Vector3 zocalo = go.transform.Find("Zocalo").position;
+        Assert.Equal(2f, zocalo.x, 3);
+        Assert.Equal(0.45f, zocalo.y, 3);
+    }
 }

@@ -56,6 +56,27 @@ public class FlorTests
     }
 
     [Fact]
+    public void LaCoreografiaFinalSigueConUnCristalDestruido()
+    {
+        Prueba.Nueva("Nivel1");
+        var camara = Prueba.Camara();
+        camara.orthographicSize = 5f;
+        Prueba.Con<ResolutorNivel>();
+        new GameObject("A").AddComponent<Cristal>();
+        var roto = new GameObject("B").AddComponent<Cristal>();
+        var coreografia = Prueba.Con<CoreografiaFinal>();
+        EngineHost.Frame();
+
+        // Un cristal de la ruta ya no está: la cascada lo salta y el zoom llega igual.
+        Object.Destroy(roto.gameObject);
+        EngineHost.Frame();
+        coreografia.Lanzar();
+        EngineHost.Run(2.5f);
+        Assert.Empty(EngineHost.Exceptions);
+        Assert.True(camara.orthographicSize < 4.9f);
+    }
+
+    [Fact]
     public void UnEspinoVivoApagaLaFlorYLaUltimaEscenaVuelveALaCero()
     {
         Prueba.Nueva("Nivel70");

@@ -108,4 +108,18 @@ public class VientoTests
         Assert.Equal(-4.1f, cuerpo.position.y, 2);
         Assert.Equal(0f, cuerpo.gravityScale);
     }
+
+    [Fact]
+    public void LaCorrienteEmpujaIgualACualquierRitmoDeImagen()
+    {
+        // Sin vaivén, la corriente da 0,6 u/s² a la derecha: en un segundo, 0,6 u/s, a 60 o a 240 imágenes por segundo.
+        foreach (float dt in new[] { 1f / 60f, 1f / 240f })
+        {
+            Escena();
+            var hoja = En<HojaViento>("Hoja", 0f, 0f);
+            Prueba.Con<CorrienteAmbiental>().vaiven = 0f;
+            EngineHost.Run(1f, dt);
+            Assert.Equal(0.6f, hoja.GetComponent<Rigidbody2D>().linearVelocity.x, 1);
+        }
+    }
 }
