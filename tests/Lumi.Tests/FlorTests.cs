@@ -60,7 +60,6 @@ public class FlorTests
     {
         Prueba.Nueva("Nivel1");
         var camara = Prueba.Camara();
-        camara.orthographicSize = 5f;
         Prueba.Con<ResolutorNivel>();
         new GameObject("A").AddComponent<Cristal>();
         var roto = new GameObject("B").AddComponent<Cristal>();

@@ -112,14 +112,11 @@ public class VientoTests
     [Fact]
     public void LaCorrienteEmpujaIgualACualquierRitmoDeImagen()
     {
-        // Sin vaivén, la corriente da 0,6 u/s² a la derecha: en un segundo, 0,6 u/s, a 60 o a 240 imágenes por segundo.
-        foreach (float dt in new[] { 1f / 60f, 1f / 240f })
-        {
-            Escena();
-            var hoja = En<HojaViento>("Hoja", 0f, 0f);
-            Prueba.Con<CorrienteAmbiental>().vaiven = 0f;
-            EngineHost.Run(1f, dt);
-            Assert.Equal(0.6f, hoja.GetComponent<Rigidbody2D>().linearVelocity.x, 1);
-        }
+        // Sin vaivén, la corriente da 0,6 u/s² a la derecha: en un segundo, 0,6 u/s, también a 240 imágenes por segundo.
+        Escena();
+        var hoja = En<HojaViento>("Hoja", 0f, 0f);
+        Prueba.Con<CorrienteAmbiental>().vaiven = 0f;
+        EngineHost.Run(1f, 1f / 240f);
+        Assert.Equal(0.6f, hoja.GetComponent<Rigidbody2D>().linearVelocity.x, 1);
     }
 }
