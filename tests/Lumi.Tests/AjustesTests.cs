@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>J6 (la escena Ajustes) y J7 (los ajustes abiertos desde la pausa).</summary>
+/// <summary>La escena Ajustes y los ajustes abiertos desde la pausa.</summary>
 public class AjustesTests
 {
     /// <summary>Mundo limpio en la escena dada, con un guardado vacío.</summary>

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J23: ambient and decoration: sprite cycles, drifting pollen, the short-lived bursts.</summary>
+/// <summary>Ambient and decoration: sprite cycles, drifting pollen, the short-lived bursts.</summary>
 public class AmbienteTests
 {
     static Sprite Dibujo() => Sprite.Create(Texture2D.whiteTexture, new Rect(0f, 0f, 4f, 4f), new Vector2(0.5f, 0.5f), 100f);

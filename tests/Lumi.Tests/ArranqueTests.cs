@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>J1: the start-up hooks and scene 0.</summary>
+/// <summary>The start-up hooks and scene 0.</summary>
 public class ArranqueTests
 {
     [Fact]

@@ -2,7 +2,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J8: the level's hint, its detailed help and the help obelisks. J5: the story's captions.</summary>
+/// <summary>The level's hint, its detailed help and the help obelisks; the story's captions.</summary>
 public class AyudaTests
 {
     /// <summary>A level scene as the editor holds it: the camera, the Joy-Con input, the pause menu and the hint with its key.</summary>

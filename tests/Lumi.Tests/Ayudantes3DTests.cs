@@ -3,7 +3,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J25: the 3D helpers: the spawner, the self-destroying object, the contact trigger, the laser's marker.</summary>
+/// <summary>The 3D helpers: the spawner, the self-destroying object, the contact trigger, the laser's marker.</summary>
 public class Ayudantes3DTests
 {
     const BindingFlags Privado = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
 
-/// <summary>J19: bichos y jefes (BichoEstorbo, lanzadores, CombateDeJefe, CorazaDeJefe, ZonaSusto, ZarzaArdiente).</summary>
+/// <summary>Bichos y jefes (BichoEstorbo, lanzadores, CombateDeJefe, CorazaDeJefe, ZonaSusto, ZarzaArdiente).</summary>
 public class BichosTests
 {
     /// <summary>La escena de un claro: cámara, entrada, linterna sobre Lumi (en el centro) y la transición.</summary>

@@ -3,7 +3,7 @@ using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>J22: cámaras (SeguirCamara, CamaraVertical, ModoCine).</summary>
+/// <summary>Cámaras (SeguirCamara, CamaraVertical, ModoCine).</summary>
 public class CamaraTests
 {
     [Fact]

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
 
-/// <summary>J16: crystals and the level puzzle; and the button hints of the level list.</summary>
+/// <summary>Crystals and the level puzzle; and the button hints of the level list.</summary>
 public class CristalTests
 {
     /// <summary>A crystal as a level scene holds it: its drawing, its light sensor and the Cristal.</summary>

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
 
-/// <summary>J20: el poder del destello (FlorRoja, DestelloDeLumi, GotaDeLuz, TaponRompible, DerrumbeDeMuro).</summary>
+/// <summary>El poder del destello (FlorRoja, DestelloDeLumi, GotaDeLuz, TaponRompible, DerrumbeDeMuro).</summary>
 public class DestelloTests
 {
     static TaponRompible Tapon(string nombre, float x, bool conDestello)

@@ -4,7 +4,7 @@ using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.Controls;
 using Xunit;
 
-/// <summary>J12: EntradaJoyCon with mouse and keyboard, with a gamepad and with the video pilot; the pause
+/// <summary>EntradaJoyCon with mouse and keyboard, with a gamepad and with the video pilot; the pause
 /// lock; the pad's A/B buttons and the mouse pointer in a menu.</summary>
 public class EntradaTests : IDisposable
 {

@@ -4,7 +4,7 @@ using UnityEngine.InputSystem;
 using Xunit;
 
 /// <summary>
-/// J17: la flor hogar y el paso de nivel (FlorHogar, FlorHija, EspinoDeLaFlor, TransicionNivel,
+/// La flor hogar y el paso de nivel (FlorHogar, FlorHija, EspinoDeLaFlor, TransicionNivel,
 /// CelebracionLuciernagas, CoreografiaFinal).
 /// </summary>
 public class FlorTests

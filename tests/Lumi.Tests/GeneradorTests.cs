@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J24: the level generator's data and the ant cave: galleries, their signed distance, the seeded walls.</summary>
+/// <summary>The level generator's data and the ant cave: galleries, their signed distance, the seeded walls.</summary>
 public class GeneradorTests
 {
     /// <summary>A cave as the editor holds it: the cave and its galleries hung below it.</summary>

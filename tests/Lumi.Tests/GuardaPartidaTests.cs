@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>J9: GuardaPartida's save button commits PlayerPrefs through the Switch save-data plug-in.</summary>
+/// <summary>GuardaPartida's save button commits PlayerPrefs through the Switch save-data plug-in.</summary>
 public class GuardaPartidaTests
 {
     [Fact]

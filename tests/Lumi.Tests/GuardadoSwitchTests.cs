@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>J9: the Switch save path, on PlayerPrefs and the save-data plug-in.</summary>
+/// <summary>The Switch save path, on PlayerPrefs and the save-data plug-in.</summary>
 public class GuardadoSwitchTests
 {
     [Fact]

@@ -2,7 +2,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J9: the progress save (SistemaGuardado on its local JSON file), its migration and BorradorProgreso.</summary>
+/// <summary>The progress save (SistemaGuardado on its local JSON file), its migration and BorradorProgreso.</summary>
 public class GuardadoTests
 {
     string _archivo;

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Xunit;
 
-/// <summary>J12: two Joy-Cons on PC, fed with input reports the way the device sends them, drive
+/// <summary>Two Joy-Cons on PC, fed with input reports the way the device sends them, drive
 /// EntradaJoyCon; with no pair it falls back to the keyboard.</summary>
 public class JoyConTests : IDisposable
 {

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>J10: localisation (Localizacion, TextosAyuda) and the UI typeface (TipografiaLumi).</summary>
+/// <summary>Localisation (Localizacion, TextosAyuda) and the UI typeface (TipografiaLumi).</summary>
 public class LocalizacionTests
 {
     [Fact]

@@ -3,7 +3,7 @@ using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>J18: luciérnagas (LuciernagaEscondida, LuciernagaPerdida, RescateLuciernagas, ContadorLuciernagas).</summary>
+/// <summary>Luciérnagas (LuciernagaEscondida, LuciernagaPerdida, RescateLuciernagas, ContadorLuciernagas).</summary>
 public class LuciernagasTests
 {
     // Cámara ortográfica de tamaño 5 en (0, 0) a 16:9: 108 píxeles por unidad.

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
 
-/// <summary>J13: la linterna y los sensores de luz (HazDeLuz, LightSensitive, LightRevealable).</summary>
+/// <summary>La linterna y los sensores de luz (HazDeLuz, LightSensitive, LightRevealable).</summary>
 public class LuzTests
 {
     // Cámara ortográfica de tamaño 5 en (0, 0): 108 píxeles por unidad desde el centro de la pantalla.

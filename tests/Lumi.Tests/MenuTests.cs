@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
 
-/// <summary>J2: the main menu. J3: the level list. J4: how to play. J5: the story's slides to their end.</summary>
+/// <summary>The main menu, the level list, how to play, and the story's slides to their end.</summary>
 public class MenuTests
 {
     static readonly string[] Opciones = { "empezar", "continuar", "niveles", "como_jugar", "historia", "ajustes", "salir" };

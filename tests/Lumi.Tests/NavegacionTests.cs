@@ -4,7 +4,7 @@ using UnityEngine.InputSystem;
 using Xunit;
 
 /// <summary>
-/// J14: Lumi sigue la luz rodeando obstáculos (ComportamientoLumi, RejillaNavegacion, Obstaculo,
+/// Lumi sigue la luz rodeando obstáculos (ComportamientoLumi, RejillaNavegacion, Obstaculo,
 /// DepuracionNavegacion).
 /// </summary>
 public class NavegacionTests

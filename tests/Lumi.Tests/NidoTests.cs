@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>Issue 8: the egg nest (J19), fireflies counted by level (J18), the F3 overlay across scenes (J14).</summary>
+/// <summary>The egg nest, fireflies counted by level, the F3 overlay across scenes.</summary>
 public class NidoTests
 {
     /// <summary>A nest with two egg prefabs and an alúa prefab (a BichoEstorbo, kept far off), as a level holds it.</summary>

@@ -3,7 +3,7 @@ using UnityEngine.InputSystem;
 using Xunit;
 
 /// <summary>
-/// J21: puertas, placas, runas, semillas y notas (PuertaAbrible, PuertaRitmica, PlacaDePeso, RunaDeLuz,
+/// Puertas, placas, runas, semillas y notas (PuertaAbrible, PuertaRitmica, PlacaDePeso, RunaDeLuz,
 /// TelonDeTelarana, RequiereLumiCerca, LlamaAnclaje, SemillaDeLuz, NotaSuelta, ColocadorDeNotas, PistaMelodica).
 /// </summary>
 public class PuertasTests

@@ -4,7 +4,7 @@ using UnityEngine.Rendering.Universal;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>J11: audio volumes, gamepad vibration and camera post-processing follow the saved settings.</summary>
+/// <summary>Audio volumes, gamepad vibration and camera post-processing follow the saved settings.</summary>
 public class SalidaTests
 {
     /// <summary>Every scene holds the main camera with its URP camera data.</summary>

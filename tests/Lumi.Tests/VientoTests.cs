@@ -2,7 +2,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// J15: viento, niebla, hojas y telarañas (SistemaViento, HojaViento, CogibleConViento, CirculoNiebla,
+/// Viento, niebla, hojas y telarañas (SistemaViento, HojaViento, CogibleConViento, CirculoNiebla,
 /// CampoNiebla, Destructible, CorrienteAmbiental, GiroPorViento, EspejoDeRocio).
 /// </summary>
 public class VientoTests
