@@ -627,7 +627,7 @@ public class BichoEstorbo : MonoBehaviour
             if (c == null || c.Estado == EstadoCristal.Dormido) continue;
             // Contact means the glow's edge reaches the body. The distance runs from the crystal
             // centre to the capsule surface.
-            if (DistanciaAlCuerpo((Vector2)c.transform.position) <= _radiosCristal[i])
+            if (DistanciaAlCuerpo(c.transform.position) <= _radiosCristal[i])
             {
                 // Un cristal encendido lo quema; a la araña, que no se quema, le salta el escudo.
                 if (seQuema) Arder();
@@ -1151,7 +1151,7 @@ public class BichoEstorbo : MonoBehaviour
             case Movimiento.Recto:
                 // A través de la pantalla y se acabó: al recorrer 'distanciaRecto' avisa a quien lo lanzó y se borra.
                 transform.position += (Vector3)(_rumbo * velocidadRebote * Time.deltaTime);
-                if (distanciaRecto > 0f && Vector2.Distance((Vector2)transform.position, (Vector2)_origen) >= distanciaRecto)
+                if (distanciaRecto > 0f && Vector2.Distance(transform.position, _origen) >= distanciaRecto)
                 {
                     // The launcher is told before the object goes.
                     alLlegarAlFinal?.Invoke(this);

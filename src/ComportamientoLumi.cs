@@ -387,7 +387,7 @@ public class ComportamientoLumi : MonoBehaviour
         // Zarzas: se marcan con su radio más el margen de evasión.
         List<ZonaSusto> zarzas = ZonaSusto.Instancias;
         for (int i = 0; i < zarzas.Count; i++)
-            _rejilla.MarcarCirculo((Vector2)zarzas[i].transform.position, zarzas[i].RadioMundo + margenEvasionZarza);
+            _rejilla.MarcarCirculo(zarzas[i].transform.position, zarzas[i].RadioMundo + margenEvasionZarza);
 
         // Solo los círculos de niebla que bloquean en su centro.
         List<CirculoNiebla> nieblas = CirculoNiebla.Instancias;
@@ -397,7 +397,7 @@ public class ComportamientoLumi : MonoBehaviour
             // A fog circle is marked with its full radius only if it blocks at its centre. Other
             // fog is ignored when planning.
             if (!n.Bloquea(n.transform.position)) continue;
-            _rejilla.MarcarCirculo((Vector2)n.transform.position, n.RadioMundo);
+            _rejilla.MarcarCirculo(n.transform.position, n.RadioMundo);
         }
 
         // Destructibles aún sin romper cuentan como obstáculos.
@@ -406,7 +406,7 @@ public class ComportamientoLumi : MonoBehaviour
         {
             Destructible d = dest[i];
             if (d.Rota) continue;
-            _rejilla.MarcarCirculo((Vector2)d.transform.position, d.RadioMundo);
+            _rejilla.MarcarCirculo(d.transform.position, d.RadioMundo);
         }
 
         if (borde > 0f)

@@ -156,7 +156,7 @@ public class DerrumbeDeMuro : MonoBehaviour
             rb.angularDamping = 0.4f;
             // Continuous detection keeps fast rocks from passing through thin floors.
             rb.collisionDetectionMode = CollisionDetectionMode2D.Continuous;
-            Vector2 hacia = (Vector2)(go.transform.position - desde);
+            Vector2 hacia = go.transform.position - desde;
             // Distance is floored at 0.5. The factor 2/√dist is 1 at 4 units and about 2.83 at the
             // floor. A rock exactly at the blast point gets only the upward and random parts.
             float dist = Mathf.Max(0.5f, hacia.magnitude);
@@ -268,7 +268,7 @@ public class DerrumbeDeMuro : MonoBehaviour
             sr.transform.SetParent(transform, true);
             sr.sortingOrder += 30;
             // The closer to the blast, the faster it flies off.
-            Vector2 hacia = (Vector2)(sr.bounds.center - desde);
+            Vector2 hacia = sr.bounds.center - desde;
             float dist = Mathf.Max(0.5f, hacia.magnitude);
             Vector2 dir = hacia / dist;
             // Example: 1 unit away gives 2.5, 6.25 units gives 1, and the 0.5 floor gives about

@@ -330,7 +330,7 @@ public class GotaDeLuz : MonoBehaviour
                     BichoEstorbo b = bichos[i];
                     // Null entries are skipped.
                     if (b == null) continue;
-                    if (b.DistanciaAlCuerpo((Vector2)transform.position) <= radio)
+                    if (b.DistanciaAlCuerpo(transform.position) <= radio)
                         b.Arder();
                 }
             }

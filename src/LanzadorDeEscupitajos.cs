@@ -163,7 +163,7 @@ public class LanzadorDeEscupitajos : MonoBehaviour
     /// </summary>
     private IEnumerator Escupitajo(Vector3 inicio, Vector3 objetivo)
     {
-        Vector2 dir = (Vector2)(objetivo - inicio);
+        Vector2 dir = objetivo - inicio;
         // If Lumi sits exactly on the mouth, the spit falls back to the facing direction, so
         // Normalize never gets a zero vector.
         if (dir.sqrMagnitude < 0.0001f) dir = (_sprite != null && _sprite.flipX) ? Vector2.left : Vector2.right;
@@ -223,7 +223,7 @@ public class LanzadorDeEscupitajos : MonoBehaviour
             raiz.transform.position = pos;
 
             // A hit happens at 0.6 + 0.3 = 0.9 units, measured after this frame's move.
-            if (_lumi != null && !_lumi.EnCasa && Vector2.Distance(pos, (Vector2)_lumi.transform.position) <= radio + RadioLumi)
+            if (_lumi != null && !_lumi.EnCasa && Vector2.Distance(pos, _lumi.transform.position) <= radio + RadioLumi)
             {
                 acierto = _bicho.AsustarALumi();
                 impacto = true;

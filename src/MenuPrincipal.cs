@@ -195,7 +195,7 @@ public class MenuPrincipal : MonoBehaviour
         }
 
         // Proyección a pantalla del punto de foco del haz.
-        Vector2 puntaScreen = Camera.main.WorldToScreenPoint((Vector3)haz.PuntoFoco);
+        Vector2 puntaScreen = Camera.main.WorldToScreenPoint(haz.PuntoFoco);
 
         int opcion = -1;
         for (int i = 0; i < _textos.Length; i++)

@@ -84,7 +84,7 @@ public class PilotoGuion : MonoBehaviour
             bool nueva = _lumi != lumi.transform;
             _lumi = lumi.transform;
             // The light starts on Lumi, so the first step's movement begins there.
-            _luz = (Vector2)_lumi.position;
+            _luz = _lumi.position;
             if (nueva)
             {
                 lumi.velocidadMaxima *= multiplicadorLumi;

@@ -288,7 +288,7 @@ public class RayosEntreCristales : MonoBehaviour
         sr.sortingOrder = orden;
         sr.color = c;
         sr.transform.position = (a + b) * 0.5f;
-        sr.transform.rotation = Quaternion.FromToRotation(Vector3.right, (Vector3)(b - a).normalized);
+        sr.transform.rotation = Quaternion.FromToRotation(Vector3.right, (b - a).normalized);
         float anchoOriginal = Mathf.Max(0.01f, spriteTrazo.bounds.size.x);
         float altoOriginal = Mathf.Max(0.01f, spriteTrazo.bounds.size.y);
         // Pensado para hijo directo de un objeto con escala UNIFORME: se divide por la

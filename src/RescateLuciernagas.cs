@@ -74,7 +74,7 @@ public class RescateLuciernagas : MonoBehaviour
     {
         var circulos = new List<CirculoNiebla>(vapor.GetComponentsInChildren<CirculoNiebla>());
         circulos.Sort((a, b) => a.transform.position.x.CompareTo(b.transform.position.x));
-        float lanzadas = 0f;
+        int lanzadas = 0;
         float t = 0f;
         while (t < duracionDisolucion)
         {
@@ -84,7 +84,7 @@ public class RescateLuciernagas : MonoBehaviour
             int tocan = Mathf.Min(circulos.Count, Mathf.FloorToInt(t / 0.12f) + 1);
             while (lanzadas < tocan)
             {
-                var c = circulos[(int)lanzadas];
+                var c = circulos[lanzadas];
                 EstallidoNiebla.Lanzar(c.transform.position, c.RadioMundo, vapor.colorNiebla,
                     spriteEstallido, 9, 31);
                 lanzadas++;
