@@ -691,9 +691,8 @@ public class BichoEstorbo : MonoBehaviour
             if (ray == null) continue;
             for (int i = 0; i < muestras; i++)
             {
-                var r = ray;
                 Vector2 p = i == 0 ? medio : (i == 1 ? ca : cb);
-                if (r.DistanciaAlRayo(p) <= umbral) return true;
+                if (ray.DistanciaAlRayo(p) <= umbral) return true;
             }
         }
 
@@ -705,9 +704,8 @@ public class BichoEstorbo : MonoBehaviour
                 if (neb == null) continue;
                 for (int i = 0; i < muestras; i++)
                 {
-                    var n = neb;
                     Vector2 p = i == 0 ? medio : (i == 1 ? ca : cb);
-                    if (n.DistanciaAlRayoEntreCristales(p) <= umbral) return true;
+                    if (neb.DistanciaAlRayoEntreCristales(p) <= umbral) return true;
                 }
             }
         return false;

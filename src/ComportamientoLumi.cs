@@ -377,10 +377,8 @@ public class ComportamientoLumi : MonoBehaviour
                 // corners, and Bloquea decides each cell. For a size of (2,1): 1.118 + 0.45 ≈
                 // 1.57.
                 float m = 0.5f * o.tamano.magnitude + margenObstaculo;
-                Obstaculo obst = o;
-                float margen = margenObstaculo;
                 _rejilla.MarcarRegion(centro - Vector2.one * m, centro + Vector2.one * m,
-                    q => obst.Bloquea(q, margen));
+                    q => o.Bloquea(q, margenObstaculo));
             }
         }
 

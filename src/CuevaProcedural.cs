@@ -50,8 +50,7 @@ public class CuevaProcedural : MonoBehaviour
     /// <summary>Distancia con signo a TODOS los túneles. Negativo dentro. El ruido del borde se suma acá.</summary>
     public float Sdf(Vector2 p, List<GaleriaProcedural> galerias)
     {
-        float dA, dR;
-        return SdfLiso(p, galerias, out dA, out dR) + RuidoBorde(p);
+        return SdfLiso(p, galerias, out _, out _) + RuidoBorde(p);
     }
 
     /// <summary>

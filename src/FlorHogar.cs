@@ -119,8 +119,7 @@ public class FlorHogar : MonoBehaviour
         {
             NivelCompletado = true;
             _lumi.PosarseEnCasa(transform.position);
-            UnityEvent alLlegar = alLlegarLumi;
-            alLlegar?.Invoke();
+            alLlegarLumi?.Invoke();
             Debug.Log("[Lumi] Lumi ha llegado a la flor hogar. Nivel completado.");
             GestorVibracion.Vibracion(0.3f, 0.45f, 0.35f);
             GestorAudio.AcordeFlor();

@@ -349,12 +349,10 @@ public class IntroHistoria : MonoBehaviour
         bool hay = texto.Length > 0 && texto != "intro_" + n;
         _panel.SetActive(hay);
         _cuerpo.text = texto;   // sin truncar: el panel crece con el texto
-        bool ultimo = n >= Laminas;
         _titulo.gameObject.SetActive(n == LaminaDelTitulo);
         _subtitulo.gameObject.SetActive(n == LaminaDelTitulo);
         // For example "3 / 10" followed by the A button sprite.
         _pie.text = n + " / " + Laminas + "   <sprite name=\"A\">";
-        if (ultimo) _pie.text = n + " / " + Laminas + "   <sprite name=\"A\">";
     }
 
     private void Construir()

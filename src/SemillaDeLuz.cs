@@ -373,22 +373,21 @@ public class SemillaDeLuz : MonoBehaviour
         // con un pulso suave; brilloGeneral la atenúa.
         if (brillo != null)
         {
-            float q = t;
             Color c = colorBrillo;
             // The square root keeps the halo strong early. When lit, t ≥ 0.75, so sqrt ≥ 0.87, and
             // the alpha is about 0.85 × 0.87 × 0.5 ≈ 0.37 at the pulse peak. The clamp is there
             // because d can push it past 1.
-            c.a *= Mathf.Sqrt(q) * (0.85f + 0.15f * Mathf.Sin(Time.time * 6f)) * d * brilloGeneral;
+            c.a *= Mathf.Sqrt(t) * (0.85f + 0.15f * Mathf.Sin(Time.time * 6f)) * d * brilloGeneral;
             c.a = Mathf.Clamp01(c.a);
             brillo.color = c;
             if (_escalaBrillo == Vector3.zero) _escalaBrillo = brillo.transform.localScale;
             // At full charge the halo is 1.55 × its base scale, with a ±6% pulse, then multiplied
             // by the flash.
-            float crece = Mathf.Lerp(1f, crecimientoBrillo, Mathf.Sqrt(q)) * (1f + 0.06f * Mathf.Sin(Time.time * 6f) * q) * d;
+            float crece = Mathf.Lerp(1f, crecimientoBrillo, Mathf.Sqrt(t)) * (1f + 0.06f * Mathf.Sin(Time.time * 6f) * t) * d;
             brillo.transform.localScale = _escalaBrillo * crece;
             // t is 0 when out and at least verArdiendoMinimo when lit, so 0.02 only separates out
             // from lit.
-            bool brilloVisible = q > 0.02f;
+            bool brilloVisible = t > 0.02f;
             if (brillo.enabled != brilloVisible) brillo.enabled = brilloVisible;
         }
 
@@ -399,12 +398,11 @@ public class SemillaDeLuz : MonoBehaviour
             if (_luzPropia != null)
             {
                 // Raíz cuadrada de la carga; el destello del fogonazo MULTIPLICA la luz al prenderse.
-                float q = t;
-                _luzPropia.intensity = intensidadLuz * brilloGeneral * Mathf.Sqrt(q) * d;
+                _luzPropia.intensity = intensidadLuz * brilloGeneral * Mathf.Sqrt(t) * d;
                 // The reach grows from 75% to 100% of radioLuz with charge. The flash only
                 // enlarges it when d exceeds about 1.18.
-                _luzPropia.pointLightOuterRadius = radioLuz * (0.75f + 0.25f * q) * Mathf.Max(1f, d * 0.85f);
-                bool lv = q > 0.02f;
+                _luzPropia.pointLightOuterRadius = radioLuz * (0.75f + 0.25f * t) * Mathf.Max(1f, d * 0.85f);
+                bool lv = t > 0.02f;
                 if (_luzPropia.enabled != lv) _luzPropia.enabled = lv;
             }
         }
