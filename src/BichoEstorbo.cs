@@ -26,7 +26,7 @@ public class BichoEstorbo : MonoBehaviour
     [Tooltip("Cuánta luz hace falta para despertarlo (0 = con el halo más flojo ya vale).")]
     [Range(0f, 1f)] public float luzQueLoDespierta = 0.12f;
     [Header("Dormilón (mecánica de los claros 38 en adelante)")]
-    [TooltipAttribute("Empieza DORMIDO: ni se mueve ni hace nada... hasta que le da la luz de la linterna. Entonces despierta y ya no se vuelve a dormir. Obliga a llevar la luz por otro lado, que es lo mismo que llevar a Lumi por otro lado.")]
+    [Tooltip("Empieza DORMIDO: ni se mueve ni hace nada... hasta que le da la luz de la linterna. Entonces despierta y ya no se vuelve a dormir. Obliga a llevar la luz por otro lado, que es lo mismo que llevar a Lumi por otro lado.")]
     public bool duermeHastaQueLeDaLaLuz = false;
     [Tooltip("Empieza DORMIDO y despierta cuando LUMI SE ACERCA a menos de 'distanciaDespertar' (Marta, 2-sep: la reina del N55). Se puede combinar con la luz: despierta con lo primero que pase. Una vez despierto ya no se vuelve a dormir.")]
     public bool despiertaConLumiCerca = false;
@@ -494,10 +494,10 @@ public class BichoEstorbo : MonoBehaviour
         sr.sortingOrder = dibujo.sortingOrder - 1; // detrás del bicho
         sr.color = new Color(0.02f, 0.01f, 0.06f, opacidadSombra);
         // Si el catálogo trae un ajuste a mano para este dibujo, manda ese.
-        var casa = CatalogoSombras.Cargar();
+        var catalogo = CatalogoSombras.Cargar();
         // A hand-made catalogue entry for this sprite name overrides the computed size and
         // position entirely.
-        var ajuste = casa != null ? casa.Buscar(dibujo.sprite.name) : null;
+        var ajuste = catalogo != null ? catalogo.Buscar(dibujo.sprite.name) : null;
         if (ajuste != null)
         {
             hijo.transform.localPosition = ajuste.posicion;
@@ -506,7 +506,7 @@ public class BichoEstorbo : MonoBehaviour
             sr.color = ajuste.color;
             return;
         }
-        var caja = BoundsOpacos(dibujo.sprite);
+        var caja = CajaDelDibujo(dibujo.sprite);
         // The shadow width follows the sprite box, and its height is a fraction of that width. A
         // box 1.2 wide with 1.05 and 0.2 gives 1.26 x 0.252.
         float ancho = caja.size.x * anchoSombra;
@@ -517,7 +517,7 @@ public class BichoEstorbo : MonoBehaviour
     }
 
     /// <summary>La caja del dibujo: la del sprite, sin leer sus píxeles.</summary>
-    static Bounds BoundsOpacos(Sprite sprite)
+    static Bounds CajaDelDibujo(Sprite sprite)
     {
         // This is the full sprite box, including any transparent margin on the canvas.
         return sprite.bounds;

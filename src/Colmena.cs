@@ -352,9 +352,9 @@ public class Colmena : MonoBehaviour
         _avisoSr.color = colorAviso;
         _avisoSr.sortingOrder = 12;
 
-        GameObject LuzGo = new GameObject("Luz");
-        LuzGo.transform.SetParent(pivote.transform, false);
-        _avisoLuz = LuzGo.AddComponent<Light2D>();
+        GameObject luzGo = new GameObject("Luz");
+        luzGo.transform.SetParent(pivote.transform, false);
+        _avisoLuz = luzGo.AddComponent<Light2D>();
         _avisoLuz.shadowsEnabled = false;
         _avisoLuz.lightType = Light2D.LightType.Point;
         _avisoLuz.color = colorAviso;

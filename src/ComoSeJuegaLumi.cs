@@ -87,10 +87,10 @@ public class ComoSeJuegaLumi : MonoBehaviour
         if (cambio != 0 && _bloqueoCambio <= 0f)
         {
             // Left (negative) selects the gamepad tab, whose label sits on the left at x = -230.
-            bool hacia = cambio < 0;
-            if (hacia != _enMando)
+            bool haciaMando = cambio < 0;
+            if (haciaMando != _enMando)
             {
-                Solapa(hacia);
+                Solapa(haciaMando);
                 GestorAudio.Seleccionar();
             }
             // The lock is reset even when the tab doesn't change, so holding a direction keeps it

@@ -177,8 +177,8 @@ public class ComportamientoLumi : MonoBehaviour
             Vector2 objetivo = foco;
             // With avoidance off, ObjetivoSeek is skipped and objetivo keeps the focus assigned
             // just above.
-            bool quierAvanzar = !esquivarObstaculos || ObjetivoSeek(pos, foco, out objetivo);
-            if (quierAvanzar)
+            bool quiereAvanzar = !esquivarObstaculos || ObjetivoSeek(pos, foco, out objetivo);
+            if (quiereAvanzar)
             {
                 Vector2 hacia = objetivo - pos;
                 float dist = hacia.magnitude;

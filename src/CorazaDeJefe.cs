@@ -14,7 +14,7 @@ public class CorazaDeJefe : MonoBehaviour
     [Tooltip("Dibujo del jefe SIN la coraza (fase 2).")]
     public Sprite spriteSinCoraza;
 
-    [TooltipAttribute("Color de las esquirlas de la coraza al reventar.")]
+    [Tooltip("Color de las esquirlas de la coraza al reventar.")]
     public Color colorEsquirlas = new Color(0.7f, 0.88f, 1f, 1f);
     [Tooltip("Cuántas esquirlas salen al reventar.")]
     public int esquirlas = 36;
@@ -68,9 +68,9 @@ public class CorazaDeJefe : MonoBehaviour
         // The shard area comes from the armored sprite's bounds, so it is measured before the
         // sprite swap below. For example, 4×2 bounds give 1.8×0.9. With no SpriteRenderer the area
         // is 1.5×1.5 and the order is 37.
-        Vector2 colisor = _sprite != null ? (Vector2)_sprite.bounds.size * 0.45f : Vector2.one * 1.5f;
+        Vector2 tamano = _sprite != null ? (Vector2)_sprite.bounds.size * 0.45f : Vector2.one * 1.5f;
         int orden = _sprite != null ? _sprite.sortingOrder + 2 : 37;
-        DerrumbeDeMuro.RomperEnPiedras(transform.position, colisor, transform.position + Vector3.down * 0.3f,
+        DerrumbeDeMuro.RomperEnPiedras(transform.position, tamano, transform.position + Vector3.down * 0.3f,
                                        colorEsquirlas, esquirlas, orden);
 
         if (_sprite != null && spriteSinCoraza != null) _sprite.sprite = spriteSinCoraza;

@@ -50,10 +50,10 @@ public class CorrienteAmbiental : MonoBehaviour
     private void CrearMotas()
     {
         var cam = Camera.main;
-        float l = cam != null ? cam.orthographicSize : 5f;
+        float mitadY = cam != null ? cam.orthographicSize : 5f;
         // The half width assumes a 16:9 view, so size 5 gives 8.89. The box is centred on the
         // world origin, not on the camera.
-        float mitadX = l * (16f / 9f);
+        float mitadX = mitadY * (16f / 9f);
 
         _motas = new Transform[motas];
         _desfase = new float[motas];
@@ -61,7 +61,7 @@ public class CorrienteAmbiental : MonoBehaviour
         {
             var go = new GameObject("MotaCorriente_" + i);
             go.transform.SetParent(transform, false);
-            go.transform.position = new Vector3(Random.Range(-mitadX, mitadX), Random.Range(-l, l), 0f);
+            go.transform.position = new Vector3(Random.Range(-mitadX, mitadX), Random.Range(-mitadY, mitadY), 0f);
             var sr = go.AddComponent<SpriteRenderer>();
             sr.sprite = spriteMota;
             sr.color = new Color(0.72f, 0.88f, 1f, Random.Range(0.10f, 0.26f));
@@ -78,8 +78,8 @@ public class CorrienteAmbiental : MonoBehaviour
         if (_motas == null) return;
         var cam = Camera.main;
         // Re-read every frame so the wrap box follows changes in zoom.
-        float l = cam != null ? cam.orthographicSize : 5f;
-        float mitadX = l * (16f / 9f);
+        float mitadY = cam != null ? cam.orthographicSize : 5f;
+        float mitadX = mitadY * (16f / 9f);
 
         for (int i = 0; i < _motas.Length; i++)
         {
@@ -92,8 +92,8 @@ public class CorrienteAmbiental : MonoBehaviour
             // Envolver para que las motas cubran el lugar y no se acumulen a un lado.
             if (p.x > mitadX) p.x = -mitadX;
             if (p.x < -mitadX) p.x = mitadX;
-            if (p.y > l) p.y = -l;
-            if (p.y < -l) p.y = l;
+            if (p.y > mitadY) p.y = -mitadY;
+            if (p.y < -mitadY) p.y = mitadY;
             _motas[i].position = p;
         }
     }

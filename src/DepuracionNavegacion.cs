@@ -185,8 +185,8 @@ public class DepuracionNavegacion : MonoBehaviour
             verts.Add(new Vector3(c.x - m, c.y + m, 0f));
             verts.Add(new Vector3(c.x + m, c.y + m, 0f));
             verts.Add(new Vector3(c.x + m, c.y - m, 0f));
-            Color col2 = bloq ? ColorBloqueo : ColorBorde;
-            colors.Add(col2); colors.Add(col2); colors.Add(col2); colors.Add(col2);
+            Color colorCelda = bloq ? ColorBloqueo : ColorBorde;
+            colors.Add(colorCelda); colors.Add(colorCelda); colors.Add(colorCelda); colors.Add(colorCelda);
             tris.Add(b); tris.Add(b + 1); tris.Add(b + 2);
             tris.Add(b); tris.Add(b + 2); tris.Add(b + 3);
         }

@@ -33,10 +33,10 @@ public class DestelloLuciernaga : MonoBehaviour
         _color = color;
 
         // Glow that expands and fades.
-        GameObject folO = new GameObject("Fogonazo");
-        folO.transform.SetParent(transform, false);
-        folO.transform.localScale = Vector3.one * 0.6f;
-        _fogonazo = folO.AddComponent<SpriteRenderer>();
+        GameObject goFogonazo = new GameObject("Fogonazo");
+        goFogonazo.transform.SetParent(transform, false);
+        goFogonazo.transform.localScale = Vector3.one * 0.6f;
+        _fogonazo = goFogonazo.AddComponent<SpriteRenderer>();
         _fogonazo.sprite = spriteGlow;
         _fogonazo.color = _color;
         _fogonazo.sortingOrder = 40;

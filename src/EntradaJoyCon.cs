@@ -298,19 +298,19 @@ public class EntradaJoyCon : MonoBehaviour
         float pitchR = der.Cabeceo;
         if (Mathf.Abs(yawR) < zonaMuertaGiro) yawR = 0f;
         if (Mathf.Abs(pitchR) < zonaMuertaGiro) pitchR = 0f;
-        var apuntadoViento = new Vector2(
+        var objetivoViento = new Vector2(
             Mathf.Clamp(yawR / rangoInclinacionHaz, -1f, 1f),
             Mathf.Clamp(-pitchR / rangoInclinacionHaz, -1f, 1f));
         // Only the wind cursor is smoothed; the light follows the controller angles directly.
-        ApuntadoViento = SuavizarApuntado(ApuntadoViento, apuntadoViento);
+        ApuntadoViento = SuavizarApuntado(ApuntadoViento, objetivoViento);
 
         // BRISA = velocidad de giro del mando derecho; ZR o R la fuerzan al máximo.
-        float giri = der.Giro.magnitude; // °/s
+        float velocidadGiro = der.Giro.magnitude; // °/s
         // Spin speed maps linearly to breeze: 15 °/s gives 0, 90 gives 1 and 52.5 gives 0.5, with
         // values outside that range clamped.
-        float giriR = Mathf.InverseLerp(umbralBrisaGiro, brisaMaxGiro, giri);
+        float brisaGiro = Mathf.InverseLerp(umbralBrisaGiro, brisaMaxGiro, velocidadGiro);
         bool brisaR = der.Pulsado(JoyConPC.Boton.R);
-        Brisa = Mathf.Max(der.Pulsado(JoyConPC.Boton.ZR) || brisaR ? 1f : 0f, giriR);
+        Brisa = Mathf.Max(der.Pulsado(JoyConPC.Boton.ZR) || brisaR ? 1f : 0f, brisaGiro);
         // ZR both grabs and forces full breeze. R forces full breeze and reverses the swirl.
         Agarre = der.Pulsado(JoyConPC.Boton.ZR);
 
@@ -326,7 +326,7 @@ public class EntradaJoyCon : MonoBehaviour
 
         // RAFAGA = mantener el giro por encima del umbral (sustain mientras dure).
         // MANOTAZO = puff al cruzar el umbral hacia arriba.
-        bool rafagaAhora = !der.Pulsado(JoyConPC.Boton.ZR) && giri > umbralRafagaGiro; // agarrar = viento estático
+        bool rafagaAhora = !der.Pulsado(JoyConPC.Boton.ZR) && velocidadGiro > umbralRafagaGiro; // agarrar = viento estático
         // The gust lasts while spin stays above the threshold. The puff fires only on the frame it
         // starts, and still obeys the cooldown.
         SustainActivo = rafagaAhora;

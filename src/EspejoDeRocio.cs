@@ -59,7 +59,7 @@ public class EspejoDeRocio : MonoBehaviour
     /// <summary>
     /// Si el rayo (origen + dirección × largo) pasa a menos del radio, devuelve la reflexión.
     /// </summary>
-    public bool Refleja(Vector2 a, Vector2 direccion, float largo, out Vector2 impacto, out Vector2 salida)
+    public bool Refleja(Vector2 origen, Vector2 direccion, float largo, out Vector2 impacto, out Vector2 salida)
     {
         impacto = Vector2.zero;
         salida = direccion;
@@ -67,10 +67,10 @@ public class EspejoDeRocio : MonoBehaviour
 
         // t is a distance along the ray only if direccion is normalized. t ≤ 0.01 rejects drops
         // behind or at the start, so a ray leaving this drop does not hit it again.
-        float t = Vector2.Dot(centro - a, direccion);
+        float t = Vector2.Dot(centro - origen, direccion);
         if (t <= 0.01f || t > largo) return false;
 
-        Vector2 c = a + direccion * t;
+        Vector2 c = origen + direccion * t;
         if (Vector2.Distance(centro, c) > radio) return false;
 
         // The reflection starts from the centre, not from a point on the rim.

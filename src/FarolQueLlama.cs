@@ -58,7 +58,7 @@ public class FarolQueLlama : MonoBehaviour
                 // With 4 s that is 1.1 s of glow and 2.9 s dark.
                 if (c < 1.1f) alfa = Mathf.Sin(c / 1.1f * Mathf.PI) * alfaLlamada; // destello de invitación
                 // anticipación por semillas encendidas cercanas
-                float d = 0f;
+                float cercania = 0f;
                 var semillas = SemillaDeLuz.Instancias;
                 for (int i = 0; i < semillas.Count; i++)
                 {
@@ -67,10 +67,10 @@ public class FarolQueLlama : MonoBehaviour
                     // The nearest lit seed wins. Example: a seed 1.75 away with radioAnticipo 3.5
                     // gives 0.5. With alfaAnticipo 0.6 and the pulse between 0.64 and 1.0, alpha
                     // moves between about 0.19 and 0.3.
-                    d = Mathf.Max(d, 1f - Mathf.Clamp01(dist / radioAnticipo));
+                    cercania = Mathf.Max(cercania, 1f - Mathf.Clamp01(dist / radioAnticipo));
                 }
                 float pulso = 0.82f + 0.18f * Mathf.Sin(Time.time * 6f);
-                alfa = Mathf.Max(alfa, d * alfaAnticipo * pulso);
+                alfa = Mathf.Max(alfa, cercania * alfaAnticipo * pulso);
                 break;
             }
             case EstadoCristal.Activo:

@@ -158,9 +158,9 @@ public class IntroHistoria : MonoBehaviour
         {
             ruta = Path.Combine(Application.streamingAssetsPath, ArchivoVideo);
             if (!File.Exists(ruta)) return false;
-            var tablaN = Resources.Load<TextAsset>(TablaSubtitulos);
-            if (tablaN == null) return false;
-            _tabla = JsonUtility.FromJson<TablaPelicula>(tablaN.text);
+            var tablaMuda = Resources.Load<TextAsset>(TablaSubtitulos);
+            if (tablaMuda == null) return false;
+            _tabla = JsonUtility.FromJson<TablaPelicula>(tablaMuda.text);
             if (_tabla == null || _tabla.subtitulos == null) return false;
         }
 

@@ -371,9 +371,9 @@ public class LanzadorDeEscupitajos : MonoBehaviour
                 // soft.
                 float a = Mathf.Clamp01((1f - e) * (ancho / 4f) * 0.8f);      // contorno y extremos suavizados
                 // Más claro por arriba y un poco más oscuro hacia el borde.
-                float cabeza = Mathf.Clamp01(0.86f + 0.14f * cy
+                float claridad = Mathf.Clamp01(0.86f + 0.14f * cy
                                              - 0.2f * Mathf.Clamp01(e - 0.6f) * 2.5f);
-                px[y * ancho + x] = new Color(cabeza, cabeza, Mathf.Min(1f, cabeza * 1.02f), a);
+                px[y * ancho + x] = new Color(claridad, claridad, Mathf.Min(1f, claridad * 1.02f), a);
             }
         }
         tex.SetPixels(px);

@@ -164,7 +164,7 @@ public class ListaNivelesDemo : MonoBehaviour
         _bloqueo -= Time.unscaledDeltaTime;
 
         // Margen tras abrir: la misma pulsación que abrió la lista no entra en un nivel.
-        bool listaAbierta = Time.unscaledTime - _abiertaDesde > 0.2f;
+        bool margenPasado = Time.unscaledTime - _abiertaDesde > 0.2f;
 
         int mueveSel = 0, mueveX = 0;
         bool aceptar = false, cancelar = false;
@@ -226,7 +226,7 @@ public class ListaNivelesDemo : MonoBehaviour
         }
         if (_indice != anterior) GestorAudio.Seleccionar();
 
-        if (listaAbierta && EntradaPuntero.PulsadoEsteFrame)
+        if (margenPasado && EntradaPuntero.PulsadoEsteFrame)
         {
             // 165 and 25 are half of the 330×50 cell size.
             int clicado = EntradaPuntero.TextoBajoPuntero(_textos, 165f, 25f);
@@ -240,7 +240,7 @@ public class ListaNivelesDemo : MonoBehaviour
         // Runs every frame so the pulse animates and the completed marks and text stay current.
         Refrescar();
         // Accepts are ignored during the first 0.2 s after opening, including those from a click.
-        if (aceptar && listaAbierta) Entrar();
+        if (aceptar && margenPasado) Entrar();
     }
 
     void Entrar()

@@ -41,7 +41,7 @@ public class MenuPrincipal : MonoBehaviour
     private int _ultimaOpcionLuz = -1;
 
     // La película de arranque se muestra una sola vez por sesión.
-    private static bool _peliculaDeArranque;
+    private static bool _peliculaDeArranqueVista;
     private int _indiceSonado;
 
     // ======================================================================
@@ -65,7 +65,7 @@ public class MenuPrincipal : MonoBehaviour
     private Transform _canvasMenu;    // guardado para regenerar pistas al cambiar idioma
 
     /// <summary>Salta la película de arranque.</summary>
-    public static void SaltarPeliculaDeArranque() => _peliculaDeArranque = true;
+    public static void SaltarPeliculaDeArranque() => _peliculaDeArranqueVista = true;
 
     private void Awake()
     {
@@ -83,11 +83,11 @@ public class MenuPrincipal : MonoBehaviour
         FondoAnimadoMenu.Crear();
 
         // Al arrancar se muestra la película, si existe, una sola vez.
-        if (!_peliculaDeArranque && IntroHistoria.HayPelicula)
+        if (!_peliculaDeArranqueVista && IntroHistoria.HayPelicula)
         {
             // The static flag is set before Mostrar, so reloading this scene in the same session
             // does not replay the film.
-            _peliculaDeArranque = true;
+            _peliculaDeArranqueVista = true;
             IntroHistoria.Mostrar(null);
         }
     }

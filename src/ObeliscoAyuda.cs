@@ -66,12 +66,12 @@ public class ObeliscoAyuda : MonoBehaviour
         // Later steps replace, append to or prepend to this base text, so their order decides the
         // final layout.
         string txt = Localizacion.T(claveAyuda).Trim('\n', ' ');
-        foreach (var susto in Object.FindObjectsByType<GotaDeLuz>(
+        foreach (var gota in Object.FindObjectsByType<GotaDeLuz>(
             FindObjectsInactive.Include, FindObjectsSortMode.None))
         {
             // The first exploding, non-laser drop found replaces the base text entirely, and
             // inactive drops count too.
-            if (!susto.explota || susto.laser) continue;
+            if (!gota.explota || gota.laser) continue;
             txt = Localizacion.T("ctx_gota_luz").Trim('\n', ' ');
             break;
         }

@@ -140,8 +140,8 @@ public class PilotoGuion : MonoBehaviour
         }
         // El fondo es el sprite de menor orden (-100 o menos). Se toma el MAYOR de ellos, no el primero.
         SpriteRenderer fondo = null;
-        foreach (var t in FindObjectsByType<SpriteRenderer>(FindObjectsSortMode.None))
-            if (t.sprite != null && t.sortingOrder <= -100 && (fondo == null || t.bounds.size.x > fondo.bounds.size.x)) fondo = t;
+        foreach (var sr in FindObjectsByType<SpriteRenderer>(FindObjectsSortMode.None))
+            if (sr.sprite != null && sr.sortingOrder <= -100 && (fondo == null || sr.bounds.size.x > fondo.bounds.size.x)) fondo = sr;
         if (fondo != null) _fondo = fondo.bounds;
         // La altura visible no supera la del fondo: nunca asoma el negro arriba ni abajo.
         cam.orthographicSize = Mathf.Min(cam.orthographicSize, _fondo.extents.y);

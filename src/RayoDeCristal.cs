@@ -328,12 +328,12 @@ public class RayoDeCristal : MonoBehaviour
             // sprite 1 wide and a parent at scale 2, localScale.x is 3. A zero scale is treated as
             // 1 to avoid dividing by zero.
             float ancho = Mathf.Max(0.01f, sr.sprite.bounds.size.x);
-            float hueco = Mathf.Max(0.01f, sr.sprite.bounds.size.y);
+            float alto = Mathf.Max(0.01f, sr.sprite.bounds.size.y);
             float grueso = nucleo ? grosor * this.nucleo : grosor;
             Vector3 esc = transform.lossyScale;
             float ex = Mathf.Approximately(esc.x, 0f) ? 1f : esc.x;
             float ey = Mathf.Approximately(esc.y, 0f) ? 1f : esc.y;
-            sr.transform.localScale = new Vector3(largo / ancho / ex, grueso / hueco / ey, 1f);
+            sr.transform.localScale = new Vector3(largo / ancho / ex, grueso / alto / ey, 1f);
         }
 
         PintarPuntos();

@@ -59,9 +59,9 @@ public class RunaDeLuz : MonoBehaviour
         {
             // Con el haz encendido encima, la piedra se ilumina un poco; cargando, más. Mientras
             // la toca o la carga, el haz se atenúa.
-            var haz0 = HazDeLuz.Instancia;
-            bool enHaz = haz0 != null && haz0.Encendido &&
-                         Vector2.Distance(haz0.PuntoFoco, transform.position) <= haz0.RadioActual + 0.3f;
+            var haz = HazDeLuz.Instancia;
+            bool enHaz = haz != null && haz.Encendido &&
+                         Vector2.Distance(haz.PuntoFoco, transform.position) <= haz.RadioActual + 0.3f;
             // Target brightness: 0.6 when activated, 0.7 to 1.0 while charging, 0.55 under the
             // beam alone, otherwise 0.
             float brilloObjetivo = _sensor.Activado ? 0.6f

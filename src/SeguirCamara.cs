@@ -67,9 +67,9 @@ public class SeguirCamara : MonoBehaviour
         Instancia = this;
         _cam = GetComponent<Camera>();
         // Nace encima de la luz (o de Lumi si no hay luz), recortado a los márgenes del nivel.
-        HazDeLuz luzReserva = FindFirstObjectByType<HazDeLuz>();
+        HazDeLuz luz = FindFirstObjectByType<HazDeLuz>();
         float x = transform.position.x;
-        if (luzReserva != null) x = luzReserva.transform.position.x;
+        if (luz != null) x = luz.transform.position.x;
         else
         {
             ComportamientoLumi lumi = FindFirstObjectByType<ComportamientoLumi>();
@@ -135,11 +135,11 @@ public class SeguirCamara : MonoBehaviour
         }
 
         // Manda el foco de la luz, solo mientras la palanca de apuntado esté deflectada.
-        EntradaJoyCon com = EntradaJoyCon.Instancia;
+        EntradaJoyCon entrada = EntradaJoyCon.Instancia;
         float objetivo = 0f;
         // With no EntradaJoyCon instance the deflection check is skipped and the light's focus
         // always drives the scroll.
-        if (com == null || com.DeflexionApuntado.magnitude > deflexionMinimaScroll)
+        if (entrada == null || entrada.DeflexionApuntado.magnitude > deflexionMinimaScroll)
         {
             Vector3 vp = _cam.WorldToViewportPoint(luz.PuntoFoco);
             objetivo = ObjetivoDeBorde(vp.x);
@@ -152,7 +152,7 @@ public class SeguirCamara : MonoBehaviour
         {
             // Con la palanca quieta el cursor puede quedarse en el borde
             // y la cámara no debe moverse sola.
-            if (com == null || com.DeflexionViento.magnitude > deflexionMinimaScroll)
+            if (entrada == null || entrada.DeflexionViento.magnitude > deflexionMinimaScroll)
             {
                 Vector3 vpv = _cam.WorldToViewportPoint(viento.PosicionViento);
                 float objetivoViento = ObjetivoDeBorde(vpv.x);

@@ -278,19 +278,19 @@ public class SemillaDeLuz : MonoBehaviour
         bool ard = t > 0.02f;
         if (_llama.gameObject.activeSelf != ard) _llama.gameObject.SetActive(ard);
         if (!ard) return;
-        float real = Time.time;
+        float ahora = Time.time;
         for (int i = 0; i < _lenguas.Length; i++)
         {
             var sr = _lenguas[i];
             float fase = i * 1.7f;
             // Flicker ranges 0.4–1.0. Each tongue has its own speed (11, 14, 17) and phase.
-            float viva = 0.7f + 0.3f * Mathf.Sin(real * (11f + i * 3f) + fase); // parpadeo de fuego
+            float viva = 0.7f + 0.3f * Mathf.Sin(ahora * (11f + i * 3f) + fase); // parpadeo de fuego
             // At t = 1 with no flicker or flash, height is 0.34 × 1.4 ≈ 0.48, and the y scale
             // becomes 0.81.
             float alto = tamanoLlama * (0.7f + 0.7f * t) * viva * golpe;       // crece con la carga
-            float ancho = tamanoLlama * (0.45f + 0.25f * t) * (0.9f + 0.1f * Mathf.Sin(real * 14f + fase));
+            float ancho = tamanoLlama * (0.45f + 0.25f * t) * (0.9f + 0.1f * Mathf.Sin(ahora * 14f + fase));
             sr.transform.localScale = new Vector3(ancho, alto * 1.7f, 1f);
-            float ondula = Mathf.Sin(real * 8f + fase) * 0.03f * tamanoLlama;
+            float ondula = Mathf.Sin(ahora * 8f + fase) * 0.03f * tamanoLlama;
             sr.transform.localPosition = _baseLenguas[i] + new Vector3(ondula, alto * 0.85f, 0f);
             var c = Color.Lerp(colorLlamaBase, colorLlamaPunta, Mathf.Clamp01(0.25f + 0.6f * t));
             // Alpha never exceeds intensidadLlama, so it reaches at most 0.3 by default.
@@ -299,7 +299,7 @@ public class SemillaDeLuz : MonoBehaviour
         }
         if (_luzLlama != null)
         {
-            float tem = 0.8f + 0.2f * Mathf.Sin(real * 19f);     // la luz de la llama también parpadea
+            float tem = 0.8f + 0.2f * Mathf.Sin(ahora * 19f);     // la luz de la llama también parpadea
             _luzLlama.color = Color.Lerp(colorLlamaBase, colorLlamaPunta, 0.3f);
             // Peaks at 0.55 × 0.3 = 0.165 at full charge, with no flash.
             _luzLlama.intensity = 0.55f * intensidadLlama * t * tem * golpe;

@@ -32,7 +32,7 @@ public static class TextosAyuda
     // Carga perezosa. Las entradas son {es, en, de}.
     static Dictionary<string, string[]> _cache;
 
-    static void CargarSiHace()
+    static void CargarSiHaceFalta()
     {
         if (_cache != null) return;
         // The cache is created before loading, so a missing or unreadable file leaves it empty. It
@@ -59,7 +59,7 @@ public static class TextosAyuda
     /// <summary>Lee una línea: el texto en el idioma pedido o, si falta o está vacío, el de español.</summary>
     public static bool TryObtener(string clave, int idioma, out string valor)
     {
-        CargarSiHace();
+        CargarSiHaceFalta();
         valor = null;
         if (_cache == null || !_cache.TryGetValue(clave, out string[] idiomas)) return false;
         // An out-of-range language is clamped: -1 gives Spanish, 5 gives German.
