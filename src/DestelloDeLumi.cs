@@ -373,7 +373,7 @@ public class DestelloDeLumi : MonoBehaviour
         {
             float dt = Time.deltaTime;
             te += dt;
-            float q = Mathf.Clamp01(te / 0.35f);
+            float q = Mathf.Clamp01(te / vidaImpacto);
             bola.transform.localScale = Vector3.one * Mathf.Lerp(_radioProyectil * 3.2f, _radioProyectil * 7f, q);
             var cb = Color.Lerp(Color.white, _color, q);
             cb.a = 1f - q;

@@ -138,7 +138,7 @@ public class Destructible : MonoBehaviour
     void OnDrawGizmos()
     {
         if (Rota) return;
-        Gizmos.color = new Color(1f, 0.45f, FraccionVisibleTelarana, 0.95f);
+        Gizmos.color = new Color(1f, 0.45f, 0.8f, 0.95f);
         Vector3 c = transform.position;
         float radio = RadioMundo;
         Vector3 previo = c + new Vector3(radio, 0f, 0f);

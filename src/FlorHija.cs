@@ -304,7 +304,7 @@ public class FlorHija : MonoBehaviour
         if (TodasAbiertas)
         {
             GestorAudio.AcordeResolucion();
-            GestorVibracion.Vibracion(HaloBajoLuz, 0.4f, 0.3f);
+            GestorVibracion.Vibracion(0.25f, 0.4f, 0.3f);
             Debug.Log($"[Lumi] Flores hijas: {Abiertas}/{Cuantas} — la flor madre puede abrir.");
         }
     }

@@ -136,8 +136,8 @@ public class LanzadorDeBichos : MonoBehaviour
         if (spriteGlow != null && humoAlAparecer)
         {
             SpriteRenderer spr = go.GetComponentInChildren<SpriteRenderer>();
-            // One layer above the bug, so the smoke covers it. 35 is used if no renderer is found.
-            int orden = (spr != null ? spr.sortingOrder : 35) + 1;
+            // One layer above the bug, so the smoke covers it. The bug's foreground order is used if no renderer is found.
+            int orden = (spr != null ? spr.sortingOrder : BichoEstorbo.OrdenPrimerPlano) + 1;
             EstallidoNiebla.Lanzar(pos, TamanoDe(go) * 1.8f, colorHumo, spriteGlow, 16, orden);
             if (EnCamara(pos)) GestorAudio.Puff();          // solo si se ve nacer
         }
@@ -156,7 +156,7 @@ public class LanzadorDeBichos : MonoBehaviour
         Vector3 pos = b.transform.position;
         float tam = TamanoDe(b.gameObject);
         SpriteRenderer spr = b.GetComponentInChildren<SpriteRenderer>();
-        int orden = (spr != null ? spr.sortingOrder : 35) + 1;
+        int orden = (spr != null ? spr.sortingOrder : BichoEstorbo.OrdenPrimerPlano) + 1;
 
         DestelloLuciernaga.Lanzar(pos, colorExplosion, spriteGlow, 14);
         EstallidoNiebla.Lanzar(pos, tam * 2f, colorHumoExplosion, spriteGlow, 14, orden);
