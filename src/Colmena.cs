@@ -4,8 +4,8 @@ using UnityEngine;
 using UnityEngine.Rendering.Universal;
 
 /// <summary>
-/// La colmena del árbol: <see cref="cuerpo"/> ES su SpriteRenderer (PATRON-SPRITE) y se queda
-/// colgando arriba. Es un obstáculo quemable (PATRON-PUZZLE-QUEMADO) por dos vías:
+/// La colmena del árbol: <see cref="cuerpo"/> ES su SpriteRenderer y se queda
+/// colgando arriba. Es un obstáculo quemable por dos vías:
 ///   1) una gota de luz: si la onda de su explosión llega al nido (el centro que marca
 ///      <see cref="offsetNido"/>: el SPRITE es alto y el pivote queda en la rama), arde.
 ///   2) si <see cref="elRayoTambienLoQuema"/>, el rayo de cristal sostenido sobre el nido.

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 
 /// <summary>
-/// Implementación de Input del MVP.
+/// Implementación de Input.
 ///
 /// Una instancia única (<see cref="Instancia"/>); los duplicados se destruyen.
 ///

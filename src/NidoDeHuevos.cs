@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Nido (Fase 4i, Pendientes.md §5): un rectángulo con huevecillos y alúas
+/// Nido: un rectángulo con huevecillos y alúas
 /// guardándolos. Los huevos son montones alternos elegidos al azar (racimos y
 /// huevos sueltos) en el rectángulo; las guardianas rondan el nido y se lanzan
 /// a por la Lumi cuando se acerca.

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 
 /// <summary>
-/// Obelisco con "?" (Pendientes.md -#24): al acercarse la Lumi se abre la
+/// Obelisco con "?": al acercarse la Lumi se abre la
 /// ventana con la pista de CONEXIONES (estructura del mural), en vivo y sin
 /// confirmar, para los que nunca la han entendido.
 /// El halo de la runa (hijo Glow) late suave e invita a acercarse; arde cuando
