@@ -102,7 +102,7 @@ public class NieblaRoja : MonoBehaviour
         if (constelacion == null) { Destroy(gameObject); return; }     // sin constelación: se va el objeto entero
         // Destroying this GameObject would also remove this component and the CampoNiebla, so that
         // circle only loses its own component.
-        foreach (CirculoNiebla c in circulos) Destroy(c.gameObject == gameObject ? (Object)c : c.gameObject);  // el círculo de este mismo objeto solo pierde su componente
+        foreach (CirculoNiebla c in circulos) Destroy(c.gameObject == gameObject ? c : c.gameObject);  // el círculo de este mismo objeto solo pierde su componente
     }
 
     /// <summary>La ola que deshace el resto del banco: parte del círculo de origen y a cada círculo le
