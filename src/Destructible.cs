@@ -40,8 +40,6 @@ public class Destructible : MonoBehaviour
             ? radioBloqueo * Mathf.Abs(transform.lossyScale.x)
             : radioBloqueo;
 
-    // Fracción visible del dibujo de la telaraña.
-    public const float FraccionVisibleTelarana = 0.8f;
     public bool Rota { get; private set; }
 
     // Mecánica del Nivel 6: con la luz apagada el viento no la rompe, solo la hace temblar.
